@@ -12,7 +12,6 @@ namespace BrainTrainer
     using System.Runtime.Serialization.Formatters.Binary;
     using System.IO;
 
-    using DLoadLib;
 
     class Tiger_Codewords_Interface : Tiger_Interface
     {

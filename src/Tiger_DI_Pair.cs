@@ -37,5 +37,7 @@ namespace BrainTrainer
         {
             return (m_dValue == xObject.m_dValue);
         }
+
+        public int CompareTo(object xObject) { return m_dValue.CompareTo(((Tiger_DI_Pair)xObject).m_dValue); }
     };
 }

@@ -308,7 +308,7 @@ namespace BrainTrainer
         /// <returns>Output.</returns>
         public static String AppendDataPath(String hInput)
         {
-            return Path.Combine(".\\Data_US\\", hInput);
+            return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data_US", hInput.Replace('\\', Path.DirectorySeparatorChar));
         }
 
         /// <summary>

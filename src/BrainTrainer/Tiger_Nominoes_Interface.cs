@@ -8,7 +8,6 @@ namespace BrainTrainer
 	using System.Runtime.Serialization.Formatters.Binary;
 	using System.IO;
 
-	using Desaware.MachineLicense20;
 
 	//===========================================================================
 	// Description: The interface class for the nominoes game.

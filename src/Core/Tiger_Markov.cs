@@ -31,6 +31,8 @@ namespace BrainTrainer
         {
             m_iKey++;
         }
+
+        public int CompareTo(object xObject) { return m_sValue.CompareTo(((Tiger_Tuple)xObject).m_sValue); }
     }
 
     class Tiger_Markov : Tiger_Saveable

@@ -15,6 +15,34 @@ namespace BrainTrainer
 		{			
 			
 		}
+
+		// Colours, thicknesses and font from the layout options; hBackground is drawn inside the surround
+		public Interface_Element_Graph(int iPosX, int iPosY, int iSizeX, int iSizeY, TIGER_SURROUND_STYLE eStyle, Color xBackColour, Image hBackground, int iFontSize, int iLabelFontSize, int iAxisMargin)
+			: base(iPosX, iPosY, iSizeX, iSizeY, eStyle, xBackColour)
+		{
+			Tiger_Layout_Options hOptions = Game_Data_System.GetLayoutOptions();
+			if (hOptions == null)
+			{
+				throw new Tiger_Generic_Exception("Layout options invalid");
+			}
+
+			m_xBounds = new Rectangle(iPosX, iPosY, iSizeX, iSizeY);
+			m_hBackground = hBackground;
+			m_haxDataColours = hOptions.GraphDataColours;
+			m_haxTrendlineColours = hOptions.GraphTrendColours;
+			m_xGraphBackCol = hOptions.GraphTransCol;
+			m_hLabelFont = hOptions.LabelFontName;
+			m_xLabelCol = hOptions.BoardFontColour;
+			m_iFontSize = iFontSize;
+			m_iLabelFontSize = iLabelFontSize;
+			m_iAxisMargin = iAxisMargin;
+			m_bAutoGrid = true;
+			m_iAxisThickness = hOptions.GraphAxisThickness;
+			m_iGridThickness = hOptions.GraphGridThickness;
+			m_iDataThickness = hOptions.GraphLineThickness;
+			m_xAxisCol = hOptions.GraphAxisCol;
+			m_xGridCol = hOptions.GraphGridCol;
+		}
 		#endregion
 
         #region Save/Load State

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Windows.Forms;
 using System.Runtime.Serialization;
-using Desaware.Dls20;
 
 namespace BrainTrainer
 {

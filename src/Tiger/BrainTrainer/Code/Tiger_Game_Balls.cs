@@ -380,10 +380,6 @@ namespace BrainTrainer
             {
                 return (m_iStage);
             }
-            set
-            {
-                m_iStage = value;
-            }
         }
 
         /// <summary>

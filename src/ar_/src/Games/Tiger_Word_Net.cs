@@ -2,9 +2,7 @@ using System;
 using System.IO;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
-using Desaware.Dls20;
 
-using Dls20;
 
 namespace BrainTrainer
 {
