@@ -94,7 +94,6 @@ namespace BrainTrainer
         public void SetTextForElement(string sText, int iRef)
         {
             m_hlxLines[iRef].m_sText = sText;
-            m_hlhTexts[iRef].Text = sText;
             m_hlxLines[iRef].m_bRefit = true;
         }
 
@@ -184,7 +183,6 @@ namespace BrainTrainer
                     if (hLine.m_bRefit)
                     {
                         FitText(i, hLine.m_iHeight, hArgs.Graphics);
-                        hLine.m_bRefit = false;
                     }
                     m_hlhTexts[i].Render(hArgs);
                 }
@@ -210,7 +208,7 @@ namespace BrainTrainer
             string sShown = hLine.m_sText;
             int iFontSize = Interface_Element_Text.GetFontSizeToFitBounds(sShown, hLine.m_sFont, iWidth, iMaxHeight,
                                                                           hLine.m_iFontSize, hOptions.MinFontSize, false, hGraphics, hLine.m_bBold);
-            if (iFontSize < hLine.m_iFontSize / 2)
+            if (iFontSize * 2 < hLine.m_iFontSize)
             {
                 for (int iSize = hLine.m_iFontSize; iSize > iFontSize; iSize--)
                 {
@@ -226,6 +224,7 @@ namespace BrainTrainer
             }
             m_hlhTexts[iRef].Text = sShown;
             m_hlhTexts[iRef].SetFontSize(iFontSize);
+            hLine.m_bRefit = false;
         }
 
         // Breaks each paragraph of the text at spaces so that its lines fit the width.

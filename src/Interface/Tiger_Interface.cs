@@ -188,7 +188,6 @@ namespace BrainTrainer
             hSave.m_iStatusRef = m_iStatusRef;
             hSave.m_iStageRef = m_iStageRef;
             hSave.m_iSuccessRef = m_iSuccessRef;
-            hSave.m_hRNG = m_hRNG;
             hSave.m_abElementExists = new bool[ahElements.Length];
             for (int i = 0; i < ahElements.Length; i++)
             {
@@ -244,7 +243,7 @@ namespace BrainTrainer
                 m_iStatusRef = hSave.m_iStatusRef;
                 m_iStageRef = hSave.m_iStageRef;
                 m_iSuccessRef = hSave.m_iSuccessRef;
-                m_hRNG = hSave.m_hRNG;
+                m_hRNG = new Random();          // Random does not serialise under Mono
 
                 // Same order as Elements().
                 bool[] abExists = hSave.m_abElementExists;
@@ -358,7 +357,6 @@ namespace BrainTrainer
             public int m_iStatusRef;
             public int m_iStageRef;
             public int m_iSuccessRef;
-            public Random m_hRNG;
             public bool[] m_abElementExists;
             public bool m_bScoreExists;
         }

@@ -14,12 +14,16 @@ namespace BrainTrainer
         protected Tiger_Game_Jigsaw m_hGame;
         protected Interface_Element_Jigsaw m_hJigsaw;
         protected Interface_Element_Button m_hContinue;
+        protected Interface_Element_Button m_hReview;
+        protected bool m_bReviewActive;
 
         [Serializable]
         class SaveData_V0
         {
             public bool m_bContinueExists;
             public bool m_bJigsawExists;
+            public bool m_bReviewActive;
+            public bool m_bReviewExists;
         }
 
 
@@ -49,6 +53,7 @@ namespace BrainTrainer
             m_iTimer = 0;
             m_iFailedTimer = 0;
             m_bValidated = false;
+            m_bReviewActive = false;
 
             m_hScore.Pieces = m_hGame.Pieces;
 
@@ -97,8 +102,13 @@ namespace BrainTrainer
                 m_hStatusDisplay.AddSpacer(iButtonSize + xLayoutOptions.MinMargin);
                 m_hStatusDisplay.SizeElements(hGraphics);
 
-                Tiger_Button_Options xButtonOptions = new Tiger_Button_Options((Image)null, Tiger_Text_System.GetText(TIGER_TEXT_TYPE.TIGER_TEXT_BUTTON_RESTART), xLayoutOptions.ButtonFontName, xLayoutOptions.BoardFontColour, 8, iButtonSize, iStatusFontEm, false, hPuzzleRect.Left + hPuzzleRect.Width / 2, m_hStatusDisplay.Bounds.Bottom - (iSurround + xLayoutOptions.MinMargin / 2) - iButtonSize, iSmallButtonWidth, iButtonSize, 1, 16, 0, TIGER_BUTTON_STYLE.TIGER_BUTTON_STYLE_PUSH_SQUARE, TIGER_BUTTON_STYLE.TIGER_BUTTON_STYLE_PUSH_SQUARE, TIGER_BUTTON_STYLE.TIGER_BUTTON_STYLE_PUSH_SQUARE, true, true, false, true, xLayoutOptions.ButtonDefaultColour, xLayoutOptions.ButtonSelectedColour);
+                Tiger_Button_Options xButtonOptions = new Tiger_Button_Options((Image)null, Tiger_Text_System.GetText(TIGER_TEXT_TYPE.TIGER_TEXT_BUTTON_RESTART), xLayoutOptions.ButtonFontName, xLayoutOptions.BoardFontColour, 8, iButtonSize, iStatusFontEm, false, hPuzzleRect.Left + hPuzzleRect.Width / 2 - iSmallButtonWidth * 2 / 3, m_hStatusDisplay.Bounds.Bottom - (iSurround + xLayoutOptions.MinMargin / 2) - iButtonSize, iSmallButtonWidth, iButtonSize, 1, 16, 0, TIGER_BUTTON_STYLE.TIGER_BUTTON_STYLE_PUSH_SQUARE, TIGER_BUTTON_STYLE.TIGER_BUTTON_STYLE_PUSH_SQUARE, TIGER_BUTTON_STYLE.TIGER_BUTTON_STYLE_PUSH_SQUARE, true, true, false, true, xLayoutOptions.ButtonDefaultColour, xLayoutOptions.ButtonSelectedColour);
                 m_hContinue = new Interface_Element_Button(xButtonOptions, this);
+
+                xButtonOptions.m_hText = Tiger_Text_System.GetText(TIGER_TEXT_TYPE.TIGER_TEXT_REVIEW_ORDER);
+                xButtonOptions.m_iPosX += iSmallButtonWidth * 4 / 3;
+                xButtonOptions.m_iButtonID = 1;
+                m_hReview = new Interface_Element_Button(xButtonOptions, this);
             }
             {
                 // info panel
@@ -178,7 +188,7 @@ namespace BrainTrainer
             m_hInfoList.Render(hArgs);
             m_hHelpList.Render(hArgs);
 
-            if ( m_hGame.Finished || m_bFailed )
+            if ( ( m_hGame.Finished || m_bFailed ) && m_bReviewActive == false )
             {
                 Tiger_Layout_Options xLayoutOptions = Game_Data_System.GetLayoutOptions();
                 if (xLayoutOptions == null)
@@ -208,6 +218,7 @@ namespace BrainTrainer
                     {
                         m_hStatusDisplay.Render(hArgs);
                         m_hContinue.Render(hArgs);
+                        m_hReview.Render(hArgs);
                     }
                 }
             }
@@ -215,7 +226,7 @@ namespace BrainTrainer
 
         public override bool HandleMouse(MOUSE_EVENT_TYPE eType, MouseEventArgs hArgs)
         {
-            if ( m_bFailed )
+            if ( m_bFailed || m_bReviewActive )
             {
                 if (eType == MOUSE_EVENT_TYPE.MOUSE_EVENT_TYPE_BUTTON_DOWN && m_xIntRect.Contains( hArgs.X, hArgs.Y ) && hArgs.Button == MouseButtons.Left)
                 {
@@ -227,7 +238,7 @@ namespace BrainTrainer
 
             if ( m_hGame.Finished )
             {
-                return ( m_iFailedTimer > 2000 && m_bValidated == false && m_hContinue.HandleMouse( eType, hArgs ) );
+                return ( m_iFailedTimer > 2000 && m_bValidated == false && ( m_hContinue.HandleMouse( eType, hArgs ) || m_hReview.HandleMouse( eType, hArgs ) ) );
             }
 
             if ( m_hGiveUpInt.HandleMouse( eType, hArgs ) )
@@ -273,6 +284,8 @@ namespace BrainTrainer
             SaveData_V0 xData = new SaveData_V0();
             xData.m_bContinueExists = (m_hContinue != null);
             xData.m_bJigsawExists = (m_hJigsaw != null);
+            xData.m_bReviewActive = m_bReviewActive;
+            xData.m_bReviewExists = (m_hReview != null);
             hFormatter.Serialize(hStream, xData);
 
             if (m_hContinue != null && !m_hContinue.SaveToStream(hStream, hWriter, hFormatter))
@@ -281,6 +294,11 @@ namespace BrainTrainer
             }
 
             if (m_hJigsaw != null && !m_hJigsaw.SaveToStream(hStream, hWriter, hFormatter))
+            {
+                bSuccess = false;
+            }
+
+            if (m_hReview != null && !m_hReview.SaveToStream(hStream, hWriter, hFormatter))
             {
                 bSuccess = false;
             }
@@ -302,9 +320,11 @@ namespace BrainTrainer
                 case 0:
                     {
                         SaveData_V0 xData = (SaveData_V0)hFormatter.Deserialize(hStream);
+                        m_bReviewActive = xData.m_bReviewActive;
 
                         m_hContinue = null;
                         m_hJigsaw = null;
+                        m_hReview = null;
 
                         if (xData.m_bContinueExists)
                         {
@@ -319,6 +339,15 @@ namespace BrainTrainer
                         {
                             m_hJigsaw = new Interface_Element_Jigsaw();
                             if (!m_hJigsaw.LoadFromStream(this, hStream, hReader, hFormatter))
+                            {
+                                bSuccess = false;
+                            }
+                        }
+
+                        if (xData.m_bReviewExists)
+                        {
+                            m_hReview = new Interface_Element_Button();
+                            if (!m_hReview.LoadFromStream(this, hStream, hReader, hFormatter))
                             {
                                 bSuccess = false;
                             }
@@ -372,6 +401,11 @@ namespace BrainTrainer
             else if ( iButtonID == 0 && m_hGame.Finished )
             {
                 m_bValidated = true;
+            }
+            else if ( iButtonID == 1 && m_hGame.Finished )
+            {
+                m_bReviewActive = true;
+                m_hForm.Invalidate( m_xPuzzleRect );
             }
         }
 

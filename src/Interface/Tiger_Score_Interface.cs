@@ -38,10 +38,6 @@ namespace BrainTrainer
 
             m_bFinished = false;
             m_bPlayAgain = false;
-            m_hBreakdown = null;
-            m_hGraph = null;
-            m_haxFilterButtons = null;
-            m_hPlayAgainButton = null;
 
             // Board
             int iMinMargin = hLayout.MinMargin;

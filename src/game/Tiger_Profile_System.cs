@@ -9,7 +9,7 @@ namespace BrainTrainer
     static class Tiger_Profile_System
     {
         // The number of N-Puzzle pictures (Tiger_Graphics.GetSquareImage)
-        public const int c_iNumJigsawPictures = 25;
+        const int c_iNumJigsawPictures = 25;
 
         static List<Tiger_Profile> s_hlxProfiles = null;
         static int s_iCurrentProfile = 0;
