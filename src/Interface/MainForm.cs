@@ -81,7 +81,7 @@ namespace BrainTrainer
             try
             {
                 using ( FileStream hStream = File.OpenRead(szFile) )
-                    bResult = Tiger_Game_System.LoadFromStream(this, hStream, new BinaryReader(hStream), new BinaryFormatter()) ;
+                    bResult = Tiger_Game_System.LoadFromStream(this, hStream, new BinaryReader(hStream), Tiger_Random_Surrogate.CreateFormatter()) ;
             }
             catch ( Exception e )
             {
@@ -100,7 +100,7 @@ namespace BrainTrainer
             if ( Tiger_Game_System.IsGameRunning() )
             {
                 using ( FileStream hStream = File.Create(GetSaveFileName()) )
-                    Tiger_Game_System.SaveToStream(hStream, new BinaryWriter(hStream), new BinaryFormatter()) ;
+                    Tiger_Game_System.SaveToStream(hStream, new BinaryWriter(hStream), Tiger_Random_Surrogate.CreateFormatter()) ;
             }
             base.OnFormClosing(e) ;
         }
@@ -246,6 +246,7 @@ namespace BrainTrainer
                 else if ( !bChanged )
                     return ;
             }
+            Focus() ;
             Invalidate() ;
         }
 

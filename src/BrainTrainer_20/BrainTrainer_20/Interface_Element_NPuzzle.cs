@@ -281,7 +281,7 @@ namespace BrainTrainer
 
 		public override bool HandleMouse(MOUSE_EVENT_TYPE eType, System.Windows.Forms.MouseEventArgs hArgs)
 		{
-			if (hArgs.Button == System.Windows.Forms.MouseButtons.Left)
+			if (eType == MOUSE_EVENT_TYPE.MOUSE_EVENT_TYPE_BUTTON_DOWN && hArgs.Button == System.Windows.Forms.MouseButtons.Left)
 			{
 				for (int iPiece = 0; iPiece < m_haxPieces.Length; iPiece ++)
 				{

@@ -929,12 +929,6 @@ namespace BrainTrainer
                         {
                             // All puzzles solved.
 
-                            int iResult = 100;
-
-                            // Update percentage display.
-
-                            m_hInfoList.SetTextForElement(string.Format("{0}%", iResult), (int)m_iPercentRef);
-
                             // Exit the game.
 
                             m_eState = MAGIC_STATE.STATE_Success;

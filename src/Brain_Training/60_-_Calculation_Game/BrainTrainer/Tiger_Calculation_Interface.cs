@@ -692,7 +692,7 @@ namespace BrainTrainer
 
                         System.Diagnostics.Debug.Assert(m_hGame.NumCalculations >= 1 && m_xBoardRect.Height >= 1);
 
-                        m_hScore.PercentOfStageCompleted = m_iQuestion * 100 / m_hGame.NumCalculations;
+                        m_hScore.PercentOfStageCompleted = (m_iQuestion + 1) * 100 / m_hGame.NumCalculations;
 
                         ++m_iQuestion;
 

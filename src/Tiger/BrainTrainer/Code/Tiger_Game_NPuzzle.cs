@@ -73,7 +73,7 @@ namespace BrainTrainer
                     // ...  and store the result for use.
                     aiOrder.CopyTo(m_haiCurrentOrder, 0);
 
-                } while (!IsOrderValid(aiOrder) && !IsPuzzleFinished());
+                } while (!IsOrderValid(aiOrder) || IsPuzzleFinished());
 
                 aiOrder.CopyTo(m_haiStartingOrder, 0);
 

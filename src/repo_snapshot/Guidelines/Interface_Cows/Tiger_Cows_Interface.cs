@@ -924,7 +924,7 @@ namespace BrainTrainer
 				UpdateButtons(iInterval);
 
 				// Process finish needs to be called incase one slipped through
-				ProcessFinish();
+				if(m_eState == COWS_STATE.COWS_STATE_NONE) ProcessFinish();
 			}
 			else if(m_eState == COWS_STATE.COWS_STATE_FAIL || m_eState == COWS_STATE.COWS_STATE_FINISH || m_eState == COWS_STATE.COWS_STATE_FAIL_FINISHED)
 			{
