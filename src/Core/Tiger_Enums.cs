@@ -430,9 +430,10 @@ namespace BrainTrainer
         CARD_UNKNOWN_BACK = 14,
         CARD_PATTERN = 15,
         TIGER_IMAGE_TYPE_TILT_MAZE_BALL = 16,
-        TIGER_IMAGE_MEDIUM_DECREASE = 17,
+        // The workout summary shows INCREASE for a worse result and DECREASE for a better one, so INCREASE is arrow_down.
+        TIGER_IMAGE_MEDIUM_INCREASE = 17,
         TIGER_IMAGE_STRAIGHT = 18,
-        TIGER_IMAGE_MEDIUM_INCREASE = 19,
+        TIGER_IMAGE_MEDIUM_DECREASE = 19,
     }
 
     // Random operators are drawn from 0..2; -1 is "no operator".

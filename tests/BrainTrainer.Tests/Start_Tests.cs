@@ -13,14 +13,14 @@ namespace BrainTrainer.Tests
     // The main window driving Tiger_Game_System from the start, as a player would (needs a display: xvfb-run).
     public class Start_Tests
     {
-        static void Click(int iX, int iY)
+        internal static void Click(int iX, int iY)
         {
             MouseEventArgs hArgs = new MouseEventArgs(MouseButtons.Left, 1, iX, iY, 0);
             Tiger_Game_System.HandleMouse(MOUSE_EVENT_TYPE.MET_DOWN, hArgs);
             Tiger_Game_System.HandleMouse(MOUSE_EVENT_TYPE.MET_UP, hArgs);
         }
 
-        static void PumpUntil(Func<bool> hDone)
+        internal static void PumpUntil(Func<bool> hDone)
         {
             DateTime xEnd = DateTime.Now.AddSeconds(20);
             while (!hDone() && DateTime.Now < xEnd)
@@ -32,7 +32,7 @@ namespace BrainTrainer.Tests
         }
 
         // Answers whichever dialog the form opens: picks the row that names the game (and the size), then OK.
-        static System.Windows.Forms.Timer AnswerDialogs(string sGame, string sSize)
+        internal static System.Windows.Forms.Timer AnswerDialogs(string sGame, string sSize)
         {
             System.Windows.Forms.Timer hTimer = new System.Windows.Forms.Timer { Interval = 50 };
             hTimer.Tick += (hSender, e) =>
@@ -56,7 +56,7 @@ namespace BrainTrainer.Tests
             return hTimer;
         }
 
-        static MainForm Start()
+        internal static MainForm Start()
         {
             if (!Tiger_Game_System.Initialised)
                 Tiger_Game_System.Initialise();
@@ -66,7 +66,7 @@ namespace BrainTrainer.Tests
             return hForm;
         }
 
-        static string GameName(TIGER_GAME_TYPE eType)
+        internal static string GameName(TIGER_GAME_TYPE eType)
         {
             return Tiger_Text_System.GetText((TIGER_TEXT_TYPE)((int)TIGER_TEXT_TYPE.TTT_WORDSEARCH + (int)eType));
         }

@@ -311,7 +311,7 @@ namespace BrainTrainer
 			m_haiWordsCorrect = new int[iMaxRequired];
 			for (int iLoop = iMaxRequired ; iLoop < iMaxRequired * 2 ; ++iLoop)
 			{
-				int iX = iLoop % iHorizCards;
+				int iX = (iLoop - iMaxRequired) % iHorizCards;
 				int iY = (iLoop - iMaxRequired) / iHorizCards;
 
 				hButtonOptions.m_hText = String.Format("{0}", iLoop - iMaxRequired + 1);
