@@ -983,6 +983,8 @@ namespace BrainTrainer
                                     throw new Tiger_Generic_Exception("Could not get game options");
 
                                 this.m_hScore.StagesCompleted = xNewGameOptions.Stage;
+                                this.m_hScore.PercentOfStageCompleted = 0;
+                                this.m_hInfoList.SetTextForElement(String.Format("{0}%", (this.m_iWord + 1) * 100 / this.m_iNumWords), this.m_iPercentRef);
 
                                 if (m_hGame.GetBonusAnswer(xNewGameOptions.Stage - 1) == null)
                                 {

@@ -433,7 +433,7 @@ namespace BrainTrainer
                 m_iFailedTimer += iInterval;
                 const int iWaitTime = 2000;
 
-                if (m_iFailedTimer <= iWaitTime)
+                if (m_iFailedTimer - iInterval <= iWaitTime)
                 {
                     m_hForm.Invalidate(m_xPuzzleRect);
                 }

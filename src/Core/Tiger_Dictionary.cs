@@ -218,9 +218,10 @@ namespace BrainTrainer
             char[] hsWordLetters;
             Tiger_Markov hxResult = new Tiger_Markov();
             char[] hsIgnoreChars;
-            hsIgnoreChars = new char[2];
+            hsIgnoreChars = new char[3];
             hsIgnoreChars[0] = (char)' ';
             hsIgnoreChars[1] = (char)'.';
+            hsIgnoreChars[2] = (char)'-';
 
             // firstly add all the symbols
             for (i = 0; i < m_iWords; i++)
@@ -395,7 +396,7 @@ namespace BrainTrainer
                     }
                 }
 
-                hxResult = new string(hsResult);
+                hxResult = new string(hsResult, 0, i);
             }
             else
             {

@@ -687,11 +687,15 @@ namespace BrainTrainer
                             }
                         }
                     }
+                    else if (m_hListMan.MinSizeForConstraint(hConstraint, new Tiger_Crossword_IndexList()) == 0)
+                    {
+                        return false;   // completed by its crossings, but not a word
+                    }
                 }
 
                 if (iNextClue == -1)
                 {
-                    throw new Tiger_Generic_Exception("Error, could not find vacant clue");
+                    return true;    // every entry is complete, the last ones by their crossings
                 }
                 if (iLeast == 0)
                 {

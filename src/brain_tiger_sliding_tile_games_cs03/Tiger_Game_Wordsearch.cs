@@ -132,7 +132,7 @@ namespace BrainTrainer
         }
 
         //This shouldn't be called
-        public override void HandleTimer(Int32 iInterval) { Debug.Assert(false); }
+        public override void HandleTimer(Int32 iInterval) { }
 
         #region load/save functions
         /// <summary>

@@ -60,6 +60,10 @@ namespace BrainTrainer.Tests
         {
             if (!Tiger_Game_System.Initialised)
                 Tiger_Game_System.Initialise();
+            // One window drives the system at a time: close those that other tests left open.
+            Tiger_Game_System.ExitAllInterfaces();
+            foreach (MainForm hOld in Application.OpenForms.OfType<MainForm>().ToList())
+                hOld.Close();
             MainForm hForm = new MainForm();
             hForm.Show();
             PumpUntil(() => Tiger_Game_System.State == TIGER_GAME_STATE.Tiger_Game_LAUNCH);

@@ -539,7 +539,7 @@ namespace BrainTrainer
                 if (m_eState == ANIMALS_STATE.ANIMALSSTATE_ANSWER &&
                     m_iInputTimer <= 0)
                 {
-                    for (i = 0; i < m_haxAnimals.Length; i++)
+                    for (i = 0; i < m_iNumAnimals; i++)
                     {
                         if (eType == MOUSE_EVENT_TYPE.MOUSE_EVENT_DOWN &&
                             hArgs.Button == MouseButtons.Left &&
