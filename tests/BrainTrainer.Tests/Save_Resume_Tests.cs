@@ -84,7 +84,7 @@ namespace BrainTrainer.Tests
             {
                 Tiger_Game_System.HandleTimer(40);
             }
-            Render();
+            Render();   // as on screen (Cows acts on its cursor requests when drawn)
             Assert.Equal(TIGER_GAME_STATE.Tiger_Game, Tiger_Game_System.State);
 
             Tiger_Score_Record hScore = Test_System.CurrentInterface.Score;
