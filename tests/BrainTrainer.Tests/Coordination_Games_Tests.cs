@@ -49,7 +49,8 @@ namespace BrainTrainer.Tests
             {
                 Tiger_Game_System.Initialise();
             }
-            m_hForm = new MainForm();
+            Game_Data_System.GetGameOptions().ResetData(TIGER_WORKOUT_LEVEL.Tiger_Workout_NONE);
+            m_hForm = Start_Tests.NewForm();
             m_hDisplay.ClientRect = m_hForm.ClientRectangle;
         }
 

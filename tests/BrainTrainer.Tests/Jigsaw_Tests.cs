@@ -60,7 +60,7 @@ namespace BrainTrainer.Tests
             {
                 Tiger_Game_System.Initialise();
             }
-            MainForm hForm = new MainForm();
+            MainForm hForm = Start_Tests.NewForm();
             DisplayData hDisplay = new DisplayData();
             hDisplay.ClientRect = hForm.ClientRectangle;
 

@@ -53,7 +53,7 @@ namespace BrainTrainer.Tests
 
         static T Start<T>(T hInterface, Tiger_Game hGame) where T : Tiger_Interface
         {
-            MainForm hForm = new MainForm();
+            MainForm hForm = Start_Tests.NewForm();
             DisplayData hDisplay = new DisplayData();
             hDisplay.ClientRect = hForm.ClientRectangle;
             s_hGraphics = hForm.CreateGraphics();

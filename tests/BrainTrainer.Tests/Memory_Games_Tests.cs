@@ -20,7 +20,7 @@ namespace BrainTrainer.Tests
                 Tiger_Game_System.Initialise();
             }
             Game_Data_System.GetGameOptions().ResetData(TIGER_WORKOUT_LEVEL.Tiger_Workout_NONE);
-            m_hForm = new MainForm();
+            m_hForm = Start_Tests.NewForm();
             m_hDisplay = new DisplayData();
             m_hDisplay.ClientRect = m_hForm.ClientRectangle;
         }

@@ -25,7 +25,7 @@ namespace BrainTrainer.Tests
             {
                 Tiger_Game_System.Initialise();
             }
-            m_hForm = new MainForm();
+            m_hForm = Start_Tests.NewForm();
             m_hDisplay.ClientRect = m_hForm.ClientRectangle;
         }
 

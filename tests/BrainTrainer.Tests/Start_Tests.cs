@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
@@ -56,15 +57,26 @@ namespace BrainTrainer.Tests
             return hTimer;
         }
 
-        internal static MainForm Start()
+        static readonly List<MainForm> s_hlxForms = new List<MainForm>();
+
+        // Every window the tests make, shown or not, ticks and answers requests: Start closes the earlier ones.
+        internal static MainForm NewForm()
         {
             if (!Tiger_Game_System.Initialised)
                 Tiger_Game_System.Initialise();
-            // One window drives the system at a time: close those that other tests left open.
-            Tiger_Game_System.ExitAllInterfaces();
-            foreach (MainForm hOld in Application.OpenForms.OfType<MainForm>().ToList())
-                hOld.Close();
             MainForm hForm = new MainForm();
+            s_hlxForms.Add(hForm);
+            return hForm;
+        }
+
+        internal static MainForm Start()
+        {
+            if (Tiger_Game_System.Initialised)
+                Tiger_Game_System.ExitAllInterfaces();
+            foreach (MainForm hOld in s_hlxForms)
+                hOld.Close();
+            s_hlxForms.Clear();
+            MainForm hForm = NewForm();
             hForm.Show();
             PumpUntil(() => Tiger_Game_System.State == TIGER_GAME_STATE.Tiger_Game_LAUNCH);
             return hForm;
