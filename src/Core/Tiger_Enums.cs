@@ -138,8 +138,6 @@ namespace BrainTrainer
     public enum TIGER_GAME_MODE
     {
         Tiger_Mode_NONE = -1,
-        Tiger_Mode_SINGLE = 0,
-        Tiger_Mode_WORKOUT = 1,
     }
 
     public enum TIGER_GAME_STATE

@@ -283,7 +283,7 @@ namespace BrainTrainer
                                              m_hInstructions, m_hPlayArea, m_hGiveUpBox, m_hGiveUpInt };
         }
 
-        private T LoadElement<T>(bool bExists, ref bool bResult, Stream hStream, BinaryReader hReader, IFormatter hFormatter)
+        protected T LoadElement<T>(bool bExists, ref bool bResult, Stream hStream, BinaryReader hReader, IFormatter hFormatter)
             where T : Interface_Element, new()
         {
             if (!bExists)

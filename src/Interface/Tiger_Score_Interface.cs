@@ -462,21 +462,6 @@ namespace BrainTrainer
             return new Interface_Element[] { m_hBox, m_hControlBox, m_hHeading, m_hSummary, m_hBreakdown, m_hGraph,
                                              m_hOKButton, m_hPlayAgainButton };
         }
-
-        protected T LoadElement<T>(bool bExists, ref bool bResult, Stream hStream, BinaryReader hReader, IFormatter hFormatter)
-            where T : Interface_Element, new()
-        {
-            if (!bExists)
-            {
-                return null;
-            }
-            T hElement = new T();
-            if (!hElement.LoadFromStream(this, hStream, hReader, hFormatter))
-            {
-                bResult = false;
-            }
-            return hElement;
-        }
         #endregion
 
         #region Member variables

@@ -114,8 +114,8 @@ namespace BrainTrainer.Tests
         [InlineData(TIGER_GAME_TYPE.TGT_CODEWORDS)]
         public void WeightedScore_FinishedGameBeatsGivenUpOne(TIGER_GAME_TYPE eType)
         {
-            Tiger_Score_Record hFinished = new Tiger_Score_Record(eType, TIGER_GAME_MODE.Tiger_Mode_SINGLE);
-            Tiger_Score_Record hGivenUp = new Tiger_Score_Record(eType, TIGER_GAME_MODE.Tiger_Mode_SINGLE);
+            Tiger_Score_Record hFinished = new Tiger_Score_Record(eType, TIGER_GAME_MODE.Tiger_Mode_NONE);
+            Tiger_Score_Record hGivenUp = new Tiger_Score_Record(eType, TIGER_GAME_MODE.Tiger_Mode_NONE);
             Fill(hFinished, true);
             Fill(hGivenUp, false);
 
@@ -131,7 +131,7 @@ namespace BrainTrainer.Tests
         [Fact]
         public void WeightedScore_QuickerFinishEarnsMoreBonus()
         {
-            Tiger_Score_Record hQuick = new Tiger_Score_Record(TIGER_GAME_TYPE.TGT_NPUZZLE, TIGER_GAME_MODE.Tiger_Mode_SINGLE);
+            Tiger_Score_Record hQuick = new Tiger_Score_Record(TIGER_GAME_TYPE.TGT_NPUZZLE, TIGER_GAME_MODE.Tiger_Mode_NONE);
             hQuick.Pieces = 9;
             hQuick.TimeElapsed = 60;
             Tiger_Score_Record hSlow = new Tiger_Score_Record(hQuick);
@@ -144,7 +144,7 @@ namespace BrainTrainer.Tests
         [Fact]
         public void WeightedScore_MistakesCostPointsButKeepAFinishAboveAGiveUp()
         {
-            Tiger_Score_Record hClean = new Tiger_Score_Record(TIGER_GAME_TYPE.TGT_CODEWORDS, TIGER_GAME_MODE.Tiger_Mode_SINGLE);
+            Tiger_Score_Record hClean = new Tiger_Score_Record(TIGER_GAME_TYPE.TGT_CODEWORDS, TIGER_GAME_MODE.Tiger_Mode_NONE);
             Tiger_Score_Record hSloppy = new Tiger_Score_Record(hClean);
             hSloppy.Errors = 50;
             hSloppy.TimeElapsed = 100000;
@@ -156,7 +156,7 @@ namespace BrainTrainer.Tests
         [Fact]
         public void WeightedScore_AnimalsGrowsWithTheSequenceRepeated()
         {
-            Tiger_Score_Record hShort = new Tiger_Score_Record(TIGER_GAME_TYPE.TGT_ANIMALS, TIGER_GAME_MODE.Tiger_Mode_SINGLE);
+            Tiger_Score_Record hShort = new Tiger_Score_Record(TIGER_GAME_TYPE.TGT_ANIMALS, TIGER_GAME_MODE.Tiger_Mode_NONE);
             hShort.Score = 3;
             Tiger_Score_Record hLong = new Tiger_Score_Record(hShort);
             hLong.Score = 7;

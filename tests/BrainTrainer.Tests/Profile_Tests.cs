@@ -34,7 +34,7 @@ namespace BrainTrainer.Tests
             Assert.NotNull(hProfile);
             Assert.Equal(0, hProfile.ScoreHistory.NumRecords);
 
-            Tiger_Score_Record hRecord = new Tiger_Score_Record(TIGER_GAME_TYPE.TGT_NPUZZLE, TIGER_GAME_MODE.Tiger_Mode_SINGLE);
+            Tiger_Score_Record hRecord = new Tiger_Score_Record(TIGER_GAME_TYPE.TGT_NPUZZLE, TIGER_GAME_MODE.Tiger_Mode_NONE);
             hRecord.Pieces = 9;
             hRecord.Moves = 31;
             hRecord.Errors = 2;
