@@ -147,10 +147,9 @@ namespace BrainTrainer
         protected override void OnKeyDown (KeyEventArgs e)
         {
             base.OnKeyDown(e) ;
-            if ( e.KeyCode == Keys.Escape && Tiger_Game_System.CanGiveUp() )
+            // The screen has the key first; Escape that it does not use gives the game up
+            if ( !Tiger_Game_System.HandleKey(KEY_EVENT_TYPE.KEY_EVENT_DOWN, e) && e.KeyCode == Keys.Escape && Tiger_Game_System.CanGiveUp() )
                 Tiger_Game_System.GiveUp() ;
-            else
-                Tiger_Game_System.HandleKey(KEY_EVENT_TYPE.KEY_EVENT_DOWN, e) ;
         }
 
         protected void OnTick (object hSender, EventArgs e)

@@ -333,8 +333,9 @@ namespace BrainTrainer
             Monitor.Exit(s_hMonitor) ;
         }
 
-        public static void HandleKey (KEY_EVENT_TYPE eType, KeyEventArgs hArgs)
+        public static bool HandleKey (KEY_EVENT_TYPE eType, KeyEventArgs hArgs)
         {
+            bool bUsed = false ;
             Monitor.Enter(s_hMonitor) ;
             if (s_eState == TIGER_GAME_STATE.Tiger_Game_MENU ||
                 s_eState == TIGER_GAME_STATE.Tiger_Game_STAGE_INTRO)
@@ -358,9 +359,10 @@ namespace BrainTrainer
             }
             else if ( s_hCurrentInterface != null )
             {
-                s_hCurrentInterface.HandleKey(eType, hArgs) ;
+                bUsed = s_hCurrentInterface.HandleKey(eType, hArgs) ;
             }
             Monitor.Exit(s_hMonitor) ;
+            return bUsed ;
         }
 
         public static void HandleTimer (int iInterval)

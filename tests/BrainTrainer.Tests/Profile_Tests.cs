@@ -1,7 +1,9 @@
-// Profiles: a recorded game is kept in Profile.tpf across a fresh load, and the N-Puzzle picture number turns over.
+// Profiles: a recorded game is kept in Profile.tpf across a fresh load, and the N-Puzzle picture number turns over;
+// Stats, from the launch screen, shows the recorded games, all or by category.
 // Tiger_IO offers no other folder for Profile.tpf, so each test saves and restores the real file.
 using System;
 using System.IO;
+using System.Reflection;
 using Xunit;
 
 namespace BrainTrainer.Tests
@@ -65,6 +67,43 @@ namespace BrainTrainer.Tests
             Tiger_Profile_System.SaveProfiles();
             Tiger_Profile_System.Initialise();
             Assert.Equal(2, Tiger_Profile_System.GetAndAdvanceJigsawNumber());
+        }
+
+        static Tiger_Score_Record Animals(int iScore)
+        {
+            Tiger_Score_Record hRecord = new Tiger_Score_Record(TIGER_GAME_TYPE.TGT_ANIMALS, TIGER_GAME_MODE.Tiger_Mode_NONE);
+            hRecord.Score = iScore;     // weighted: ten times the longest sequence
+            return hRecord;
+        }
+
+        [Fact]
+        public void Stats_Shows_All_Games_Then_One_Category_And_Returns()
+        {
+            MainForm hForm = Start_Tests.Start();
+            Tiger_Profile_System.Initialise();
+            Tiger_Profile hProfile = Tiger_Profile_System.GetCurrentProfile();
+            Tiger_Score_Record hGivenUp = new Tiger_Score_Record(TIGER_GAME_TYPE.TGT_CALCULATION, TIGER_GAME_MODE.Tiger_Mode_NONE);
+            hGivenUp.TotalStages = 1;
+            hGivenUp.Errors = Tiger_Score_Record.c_iGaveUp;
+            hProfile.Record(Animals(4));
+            hProfile.Record(hGivenUp);
+            hProfile.Record(Animals(8));
+            Tiger_Profile_System.SaveProfiles();
+
+            Start_Tests.Click(500, 387);    // Stats
+            Start_Tests.PumpUntil(() => Tiger_Game_System.State == TIGER_GAME_STATE.Tiger_Game_SCORE_MENU);
+            object hScreen = typeof(Tiger_Game_System).GetField("s_hScoreInterface", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            Interface_Element_Text hSummary = (Interface_Element_Text)typeof(Tiger_Score_Interface)
+                .GetField("m_hSummary", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(hScreen);
+            string szFormat = Tiger_Text_System.GetText(TIGER_TEXT_TYPE.TIGER_TEXT_SCORE_HISTORY_SUMMARY);
+            Assert.Equal(string.Format(szFormat, 3, 40), hSummary.Text);
+
+            Start_Tests.Click(313, 137);    // Memory: the two Animals games
+            Assert.Equal(string.Format(szFormat, 2, 60), hSummary.Text);
+
+            Start_Tests.Click(500, 641);    // OK
+            Start_Tests.PumpUntil(() => Tiger_Game_System.State == TIGER_GAME_STATE.Tiger_Game_LAUNCH);
+            hForm.Close();
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using BrainTrainer;
@@ -123,6 +124,32 @@ namespace BrainTrainer.Tests
                 PumpUntil(() => Tiger_Game_System.State == TIGER_GAME_STATE.Tiger_Game_MENU);
             }
             Assert.Equal(3, Game_Data_System.GetGameOptions().NPuzzle.Size);
+
+            Tiger_Game_System.ExitAllInterfaces();
+            hForm.Close();
+        }
+
+        [Fact]
+        public void Escape_Cancels_A_Codewords_Entry_Then_Gives_Up()
+        {
+            MainForm hForm = Start();
+            using (AnswerDialogs(GameName(TIGER_GAME_TYPE.TGT_CODEWORDS), null))
+            {
+                Click(500, 237);    // Play
+                PumpUntil(() => Tiger_Game_System.State == TIGER_GAME_STATE.Tiger_Game_MENU);
+            }
+            Click(500, 350);        // the intro
+            Tiger_Interface hScreen = (Tiger_Interface)typeof(Tiger_Game_System)
+                .GetField("s_hCurrentInterface", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            MethodInfo hKeyDown = typeof(MainForm).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance);
+            object[] ahEscape = { new KeyEventArgs(Keys.Escape) };
+
+            Click(300, 280);        // a square of the grid: it waits for a letter
+            hKeyDown.Invoke(hForm, ahEscape);
+            Assert.Equal(TIGER_GAME_STATE.Tiger_Game, Tiger_Game_System.State);
+            Assert.Equal(0, hScreen.Score.Errors);
+            hKeyDown.Invoke(hForm, ahEscape);
+            Assert.Equal(Tiger_Score_Record.c_iGaveUp, hScreen.Score.Errors);
 
             Tiger_Game_System.ExitAllInterfaces();
             hForm.Close();
