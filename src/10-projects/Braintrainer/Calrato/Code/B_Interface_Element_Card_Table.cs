@@ -266,10 +266,12 @@ namespace BrainTrainer
             // Set the encompasing box size
             m_hBox.SetSize(m_iSizeX, m_iSizeY);
 
-            // Loop through resizing the cards
+            // Loop through resizing and placing the cards
 			for (int iIndex = 0; iIndex < m_hlxCards.Count; iIndex ++)
 			{
 				m_hlxCards[iIndex].SetSize(iCardSizeX, iCardSizeY);
+				m_hlxCards[iIndex].SetPosition(m_iPosX + iSurround + iBorder + iHSpacing + (iIndex % m_iColumns) * (iCardSizeX + iHSpacing),
+				                               m_iPosY + iSurround + iBorder + iVSpacing + (iIndex / m_iColumns) * (iCardSizeY + iVSpacing));
 			}
 		}
 
