@@ -297,7 +297,7 @@ namespace BrainTrainer
             }
             else
             {
-                iPosX = iSize;
+                iPosX = bSatisfied ? iSize + 1 : iSize;
             }
             m_iFontSize = iPosX;
             m_iActualSizeY = m_iRowHeight * iRowCountMax + iMargin * 2 + m_iRowMargin * (iRowCountMax + 1);
