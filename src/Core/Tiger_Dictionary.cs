@@ -13,8 +13,8 @@ namespace BrainTrainer
     {
         public virtual int Compare(T hxComp1, T hxComp2)
         {
-            string hxX = (string)(object)hxComp1;
-            string hxY = (string)(object)hxComp2;
+            string hxX = ((string)(object)hxComp1).Replace(" ", "").Replace(".", "").Replace("-", "");
+            string hxY = ((string)(object)hxComp2).Replace(" ", "").Replace(".", "").Replace("-", "");
 
             int iLength;
             if (hxX.Length < hxY.Length)
@@ -201,7 +201,7 @@ namespace BrainTrainer
                         }
                     }
 
-                    hxSaveString = new string(hxOutput);
+                    hxSaveString = new string(hxOutput, 0, j);
                 }
 
                 m_hlxWordList.Add(hxSaveString);
@@ -280,7 +280,7 @@ namespace BrainTrainer
            else
            {
                m_hxPattern = hxPattern.ToLower();
-               iResult = m_hlxWordList.BinarySearch(0, m_iWords, m_hxPattern, StringComparer.Create(CultureInfo.CurrentCulture, true));
+               iResult = m_hlxWordList.FindIndex(0, m_iWords, w => string.Compare(w, m_hxPattern, true, CultureInfo.CurrentCulture) == 0);
                m_hxPattern = null;
            }
 
