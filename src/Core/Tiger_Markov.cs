@@ -72,14 +72,15 @@ namespace BrainTrainer
             hWriter.Write(iVersion);
 
             // write num symbols
-            hWriter.Write(m_iNumSymbols);
+            int iListCount = m_hlxSymbols.Count;
+            hWriter.Write(iListCount);
             hWriter.Write(m_bModelFinished);
             hWriter.Write(m_bSymbolsFinished);
 
             // write symbol letter list
             int i;
             Tiger_Tuple hT;
-            for (i = 0; i < m_iNumSymbols; ++i)
+            for (i = 0; i < iListCount; ++i)
             {
                 hT = m_hlxSymbols[i];
                 hWriter.Write(hT.m_iKey);
