@@ -46,7 +46,10 @@ namespace BrainTrainer
                     }
                     else
                     {
-                        m_iDifficulty = Convert.ToInt32(haxTrimmedFields[i]);
+                        if (!Int32.TryParse(haxTrimmedFields[i], out m_iDifficulty))
+                        {
+                            m_iDifficulty = -1;
+                        }
                     }
                 }
             }
