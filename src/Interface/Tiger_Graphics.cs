@@ -416,7 +416,7 @@ class Tiger_Graphics
 		}
 		else
 		{
-			if ( ( iPosX < 0 ) || ( iPosX >= iWidth ) || ( iPosY < 0 ) || ( iPosY >= iWidth ) )
+			if ( ( iPosX < 0 ) || ( iPosX >= iWidth ) || ( iPosY < 0 ) || ( iPosY >= iHeight ) )
 			{
 				bInside = false;
 			}
