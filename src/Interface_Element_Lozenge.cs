@@ -172,7 +172,7 @@ namespace BrainTrainer
             //----------------------
             //Diagonals
             //----------------------
-            else if(signX > 0)
+            else if(signY > 0)
             {
                 float fBonusOffset = (float)(m_fSize * iOutlineThickness * 0.005*(m_fRoot2Over2));
                 hArgs.Graphics.DrawLine(xPen, iPixelX1 + fBonusOffset, iPixelY1 - fBonusOffset, iPixelX2 + fBonusOffset, iPixelY2 - fBonusOffset);

@@ -2,8 +2,10 @@
 // the shipped anagrams.txt and bonus_anagrams.txt) and Codewords (a shipped grid filled, encoded and decoded).
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Windows.Forms;
 using Xunit;
 
 namespace BrainTrainer.Tests
@@ -105,6 +107,19 @@ namespace BrainTrainer.Tests
                 Assert.True(char.IsLetter(hNet.GetElement(i)));
             }
             Assert.Equal(new List<string> { "DA VINCI", "EL GRECO", "TOULOUSE-LAUTREC" }, hNet.GetWordList(hDict, 8, 3));
+        }
+
+        [Fact]
+        public void Wordsearch_WordRunningUpRight_IsRingedNotStruckThrough()
+        {
+            // the ring round a found word from a lower-left letter to an upper-right one leaves the letters clear
+            using (Bitmap hBitmap = new Bitmap(100, 100))
+            using (Graphics hGraphics = Graphics.FromImage(hBitmap))
+            {
+                new Interface_Element_Lozenge(20, 80, 80, 20, 32).Render(new PaintEventArgs(hGraphics, new Rectangle(0, 0, 100, 100)));
+                Assert.Equal(0, hBitmap.GetPixel(50, 50).A);
+                Assert.NotEqual(0, hBitmap.GetPixel(59, 59).A);
+            }
         }
 
         [Fact]
