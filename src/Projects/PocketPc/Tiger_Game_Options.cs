@@ -88,7 +88,7 @@ namespace BrainTrainer
 
                 if (pData.m_iNumGamePages <= (Int32)TIGER_GAME_TYPE.TGT_MAX && pData.m_iNumGamePages > 0)
                 {
-                    haxGamePages = new Tiger_Game_Data[pData.m_iNumGamePages];
+                    CreateDefaultPages();
 
                     for (Int32 i = 0; i < pData.m_iNumGamePages; i++)
                     {
@@ -102,6 +102,7 @@ namespace BrainTrainer
                 }
                 else
                 {
+                    CreateDefaultPages();
                     bRet = false;
                 }
             }
@@ -114,6 +115,17 @@ namespace BrainTrainer
             }
 
             return bRet;
+        }
+
+        private void CreateDefaultPages()
+        {
+            haxGamePages = new Tiger_Game_Data[(int)TIGER_GAME_TYPE.TGT_MAX];
+
+            for (int i = 0; i < (int)TIGER_GAME_TYPE.TGT_MAX; i++)
+            {
+                haxGamePages[i] = Tiger_Game_Data.Create((TIGER_GAME_TYPE)i, TIGER_WORKOUT_LEVEL.TWLV_NONE);
+                haxGamePages[i].SetDefaults(m_eLevel);
+            }
         }
 
         public void ResetData(TIGER_WORKOUT_LEVEL eLevel)
