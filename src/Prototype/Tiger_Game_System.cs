@@ -871,7 +871,7 @@ namespace BrainTrainer
                             case TIGER_GAME_TYPE.Tiger_MemoryCards:                  s_hCurrentGame = new Tiger_Game_Memory_Cards() ;    break ;
                             case TIGER_GAME_TYPE.Tiger_Anagrams:                     s_hCurrentGame = new Tiger_Game_NPuzzle() ;         break ;
                             case TIGER_GAME_TYPE.Tiger_Sudoko:                       s_hCurrentGame = new Tiger_Game_Jigsaw() ;          break ;
-                            case TIGER_GAME_TYPE.Tiger_Memory_And_Coordination:                                                          break ;
+                            case TIGER_GAME_TYPE.Tiger_Memory_And_Coordination:      s_hCurrentGame = new Tiger_Game_Balls() ;           break ;
                             case TIGER_GAME_TYPE.Tiger_Memory_And_Words:             s_hCurrentGame = new Tiger_Game_Memory_Words() ;    break ;
                             case TIGER_GAME_TYPE.Tiger_Memory_And_Logic:             s_hCurrentGame = new Tiger_Game_Nominoes() ;        break ;
                             case TIGER_GAME_TYPE.Tiger_Logic_And_Coordination:       s_hCurrentGame = new Tiger_Game_Tiles() ;           break ;
@@ -902,7 +902,7 @@ namespace BrainTrainer
                             case TIGER_GAME_TYPE.Tiger_MemoryCards:                  s_hCurrentInterface = new Tiger_Memory_Card_Interface() ;    break ;
                             case TIGER_GAME_TYPE.Tiger_Anagrams:                     s_hCurrentInterface = new Tiger_NPuzzle_Interface() ;         break ;
                             case TIGER_GAME_TYPE.Tiger_Sudoko:                       s_hCurrentInterface = new Tiger_Jigsaw_Interface() ;          break ;
-                            case TIGER_GAME_TYPE.Tiger_Memory_And_Coordination:                                                                    break ;
+                            case TIGER_GAME_TYPE.Tiger_Memory_And_Coordination:      s_hCurrentInterface = new Tiger_Balls_Interface() ;           break ;
                             case TIGER_GAME_TYPE.Tiger_Memory_And_Words:             s_hCurrentInterface = new Tiger_Memory_Words_Interface() ;    break ;
                             case TIGER_GAME_TYPE.Tiger_Memory_And_Logic:             s_hCurrentInterface = new Tiger_Nominoes_Interface() ;        break ;
                             case TIGER_GAME_TYPE.Tiger_Logic_And_Coordination:       s_hCurrentInterface = new Tiger_Tiles_Interface() ;           break ;
