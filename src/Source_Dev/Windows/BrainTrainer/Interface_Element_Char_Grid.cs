@@ -127,6 +127,9 @@ namespace BrainTrainer
                 {
                     int iHasMax = m_iSizeX*m_iSizeY;
 
+                    if (hFont != null)
+                        hFont.Dispose();
+
                     hFont = new System.Drawing.Font(hOptions.BoardFontName, iLineY, GraphicsUnit.Pixel);
 
                     int iMaxStringWidth = 0;
@@ -184,6 +187,12 @@ namespace BrainTrainer
             {
                 hBrush.Dispose();
                 hBrush = null;
+            }
+
+            if (hFont != null)
+            {
+                hFont.Dispose();
+                hFont = null;
             }
         }
 
