@@ -300,6 +300,10 @@ namespace BrainTrainer
 						iBitmapLeft					+= iMaxBitmapWidth + iMaxBitmapBorder;
 					}
 
+				}else{
+					m_haxBitmaps			= null;
+					m_haxBitmapBorders		= null;
+					m_haxBitmapLabels		= null;
 				}
 
 			}
