@@ -212,6 +212,7 @@ namespace BrainTrainer
                         m_haxNet[iPos].Character = sWord[i];
                     }
                     m_hlxAddedWordList.Add(sWord);
+                    break;
                 }
             }
         }
@@ -271,6 +272,13 @@ namespace BrainTrainer
                         throw new Tiger_Generic_Exception("Replacing a legitimate character");
 
                     hCurrent.Character = hxMarkov.GetRandomTransition(axPrev);
+                }
+                else
+                {
+                    //No filled cell to grow from: seed a random empty cell
+                    i = m_hxRNG.Next(0, m_iElements);
+                    if (m_haxNet[i].Character == '\0')
+                        m_haxNet[i].Character = hxMarkov.GetRandomSymbol();
                 }
 
                 bFinished = true;
