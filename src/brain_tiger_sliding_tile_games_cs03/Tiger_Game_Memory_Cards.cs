@@ -203,7 +203,7 @@ namespace BrainTrainer
         public TIGER_CHOICE_FEEDBACK Choose( Int32 iSel1, Int32 iSel2 )
         {                       
             //first test if already chosen
-            if( m_hlbChosen[ iSel1 ] == true && m_hlbChosen[ iSel2 ] == true )
+            if( ( m_hlbChosen[ iSel1 ] == true && m_hlbChosen[ iSel2 ] == true ) || iSel1 == iSel2 )
             {
                 return( TIGER_CHOICE_FEEDBACK.TIGER_CHOICE_DUPLICATE );
             }
