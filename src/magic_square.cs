@@ -427,9 +427,12 @@ class Tiger_Magic_Square
     {
     int iAttempts=habiAttempts[iPos];
     
-    if (iAttempts>iNumbersLeft)
+    if (iAttempts>=iNumbersLeft)
       {
       habiAttempts[iPos]=0;
+      
+      if (iPos==0)
+        return false;
       
       iPos--;
       iPosition=haiPosition[iPos];
