@@ -111,7 +111,7 @@ namespace BrainTrainer
         /// </summary>
         public Tiger_Game_Cows()
         {
-            m_eType = TIGER_GAME_TYPE.CHILDREN;
+            m_eType = TIGER_GAME_TYPE.TGT_COWSANDBULLS;
             m_iMultiplesTarget = -1;
         }
 

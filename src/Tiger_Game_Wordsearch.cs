@@ -30,7 +30,7 @@ namespace BrainTrainer
         /// </summary>
         public Tiger_Game_Wordsearch()
         {
-            m_eType = TIGER_GAME_TYPE.ASMR_WORDSEARCH;
+            m_eType = TIGER_GAME_TYPE.TGT_WORDSEARCH;
             m_iLastChoiceIndex = -1;
         }
 

@@ -310,7 +310,7 @@ namespace BrainTrainer
             // First count how many in the category.
             for (iIndex = 0; iIndex < (Int32)TIGER_GAME_TYPE.NUM_TYPES; iIndex++)
             {
-                if ((TIGER_GAME_TYPE)iIndex != TIGER_GAME_TYPE.TYPE_UNUSED)
+                if ((TIGER_GAME_TYPE)iIndex != TIGER_GAME_TYPE.TGT_BALLS)
                 {
                     if (Tiger_Game_System.GetCatForType((TIGER_GAME_TYPE)iIndex) == eCat)
                     {
@@ -329,7 +329,7 @@ namespace BrainTrainer
             {
                 TIGER_GAME_TYPE eType = (TIGER_GAME_TYPE)iIndex;
 
-                if (eType != TIGER_GAME_TYPE.TYPE_UNUSED)
+                if (eType != TIGER_GAME_TYPE.TGT_BALLS)
                 {
                     if (Tiger_Game_System.GetCatForType(eType) == eCat)
                     {

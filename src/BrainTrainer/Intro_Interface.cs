@@ -79,21 +79,21 @@ namespace BrainTrainer
             switch (hCurrentGame.Type)
             {
                 case TIGER_GAME_TYPE.WORDGRID:
-                case TIGER_GAME_TYPE.DSPLAY_MEMORY:
-                case TIGER_GAME_TYPE.CHOOSE_303:
-                case TIGER_GAME_TYPE.CHOOSE_SORT:
-                case TIGER_GAME_TYPE.CHOOSE_HIGH_LOW:
-                case TIGER_GAME_TYPE.CHOOSE_ODD_EVEN:
-                case TIGER_GAME_TYPE.CHOOSE_PRIME:
-                case TIGER_GAME_TYPE.CHOOSE_MORE_LESS:
-                case TIGER_GAME_TYPE.TELLTIME:
-                case TIGER_GAME_TYPE.MONEY_BILLS:
-                case TIGER_GAME_TYPE.MONEY_COINS:
-                case TIGER_GAME_TYPE.MONEY_CHANGE:
-                case TIGER_GAME_TYPE.CALENDAR:
-                case TIGER_GAME_TYPE.SCRAMBLED_WORDS:
+                case TIGER_GAME_TYPE.TGT_MEMORYCARDS:
+                case TIGER_GAME_TYPE.TGT_NPUZZLE:
+                case TIGER_GAME_TYPE.TGT_JIGSAW:
+                case TIGER_GAME_TYPE.TGT_BALLS:
+                case TIGER_GAME_TYPE.TGT_MEMORYWORDS:
+                case TIGER_GAME_TYPE.TGT_NOMINOES:
+                case TIGER_GAME_TYPE.TGT_TILES:
+                case TIGER_GAME_TYPE.TGT_MAGIC:
+                case TIGER_GAME_TYPE.TGT_COWSANDBULLS:
+                case TIGER_GAME_TYPE.TGT_TILTMAZE:
+                case TIGER_GAME_TYPE.TGT_CALCULATION:
+                case TIGER_GAME_TYPE.TGT_ANIMALS:
+                case TIGER_GAME_TYPE.TGT_CODEWORDS:
                     break;
-                case TIGER_GAME_TYPE.DYNAMIC:
+                case TIGER_GAME_TYPE.TGT_ANAGRAMS:
                     // Tell them what level this it is.
                     szLowerString = string.Format(Tiger_Text_System.GetText(TIGER_TEXT_TYPE.WS_STAGE),
                                                   iStage);

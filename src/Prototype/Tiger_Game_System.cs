@@ -110,67 +110,67 @@ namespace BrainTrainer
                     s_hCurrentInterface = new Tiger_Memory_Card_Interface() ;
                     break ;
                 }
-                case TIGER_GAME_TYPE.Tiger_Anagrams: {
+                case TIGER_GAME_TYPE.TGT_NPUZZLE: {
                     s_hCurrentGame      = new Tiger_Game_NPuzzle() ;
                     s_hCurrentInterface = new Tiger_NPuzzle_Interface() ;
                    break ;
                 }
-                case TIGER_GAME_TYPE.Tiger_Sudoko: {
+                case TIGER_GAME_TYPE.TGT_JIGSAW: {
                     s_hCurrentGame      = new Tiger_Game_Jigsaw() ;
                     s_hCurrentInterface = new Tiger_Jigsaw_Interface() ;
                     break ;
                 }
-                case TIGER_GAME_TYPE.Tiger_Memory_And_Coordination: {
+                case TIGER_GAME_TYPE.TGT_BALLS: {
                     s_hCurrentGame      = new Tiger_Game_Balls() ;
                     s_hCurrentInterface = new Tiger_Balls_Interface() ;
                     break ;
                 }
-                case TIGER_GAME_TYPE.Tiger_Memory_And_Words: {
+                case TIGER_GAME_TYPE.TGT_MEMORYWORDS: {
                     s_hCurrentGame      = new Tiger_Game_Memory_Words() ;
                     s_hCurrentInterface = new Tiger_Memory_Words_Interface() ;
                     break ;
                 }
-                case TIGER_GAME_TYPE.Tiger_Memory_And_Logic: {
+                case TIGER_GAME_TYPE.TGT_NOMINOES: {
                     s_hCurrentGame      = new Tiger_Game_Nominoes() ;
                     s_hCurrentInterface = new Tiger_Nominoes_Interface() ;
                     break ;
                 }
-                case TIGER_GAME_TYPE.Tiger_Logic_And_Coordination: {
+                case TIGER_GAME_TYPE.TGT_TILES: {
                     s_hCurrentGame      = new Tiger_Game_Tiles() ;
                     s_hCurrentInterface = new Tiger_Tiles_Interface() ;
                     break ;
                 }
-                case TIGER_GAME_TYPE.Tiger_Logic_And_Words: {
+                case TIGER_GAME_TYPE.TGT_ANAGRAMS: {
                     s_hCurrentGame      = new Tiger_Game_Anagrams() ;
                     s_hCurrentInterface = new Tiger_Anagrams_Interface() ;
                     break ;
                 }
-                case TIGER_GAME_TYPE.Tiger_Logic_And_Codewords: {
+                case TIGER_GAME_TYPE.TGT_MAGIC: {
                     s_hCurrentGame      = new Tiger_Game_Magic() ;
                     s_hCurrentInterface = new Tiger_Magic_Interface() ;
                     break ;
                 }
-                case TIGER_GAME_TYPE.Tiger_AMazeing: {
+                case TIGER_GAME_TYPE.TGT_COWSANDBULLS: {
                     s_hCurrentGame      = new Tiger_Game_Cows() ;
                     s_hCurrentInterface = new Tiger_Cows_Interface() ;
                     break ;
                 }
-                case TIGER_GAME_TYPE.Tiger_Memory_And_Logic_And_Coordination: {
+                case TIGER_GAME_TYPE.TGT_TILTMAZE: {
                     s_hCurrentGame      = new Tiger_Game_Tilt_Maze() ;
                     s_hCurrentInterface = new Tiger_Tilt_Maze_Interface() ;
                     break ;
                 }
-                case TIGER_GAME_TYPE.Tiger_Memory_And_Coordination_And_Words: {
+                case TIGER_GAME_TYPE.TGT_CALCULATION: {
                     s_hCurrentGame      = new Tiger_Game_Calculation() ;
                     s_hCurrentInterface = new Tiger_Calculation_Interface() ;
                     break ;
                 }
-                case TIGER_GAME_TYPE.Tiger_Memory_And_Words_And_Codewords: {
+                case TIGER_GAME_TYPE.TGT_ANIMALS: {
                     s_hCurrentGame      = new Tiger_Game_Animals() ;
                     s_hCurrentInterface = new Tiger_Animals_Interface() ;
                     break ;
                 }
-                case TIGER_GAME_TYPE.Tiger_Memory_And_Mental_Maths: {
+                case TIGER_GAME_TYPE.TGT_CODEWORDS: {
                     s_hCurrentGame      = new Tiger_Game_Codewords() ;
                     s_hCurrentInterface = new Tiger_Codewords_Interface() ;
                     break ;
@@ -667,12 +667,12 @@ namespace BrainTrainer
 
             switch ( s_hCurrentGame.Type )
             {
-                case TIGER_GAME_TYPE.Tiger_Memory_And_Coordination:
-                case TIGER_GAME_TYPE.Tiger_Memory_And_Words:
-                case TIGER_GAME_TYPE.Tiger_Logic_And_Words:
-                case TIGER_GAME_TYPE.Tiger_AMazeing:
-                case TIGER_GAME_TYPE.Tiger_Memory_And_Logic_And_Coordination:
-                case TIGER_GAME_TYPE.Tiger_Memory_And_Coordination_And_Words:
+                case TIGER_GAME_TYPE.TGT_BALLS:
+                case TIGER_GAME_TYPE.TGT_MEMORYWORDS:
+                case TIGER_GAME_TYPE.TGT_ANAGRAMS:
+                case TIGER_GAME_TYPE.TGT_COWSANDBULLS:
+                case TIGER_GAME_TYPE.TGT_TILTMAZE:
+                case TIGER_GAME_TYPE.TGT_CALCULATION:
                     // Move to next stage
                     break ;
 
@@ -869,19 +869,19 @@ namespace BrainTrainer
                         {
                             case TIGER_GAME_TYPE.Tiger_WordGrid:                     s_hCurrentGame = new Tiger_Game_Wordsearch() ;      break ;
                             case TIGER_GAME_TYPE.Tiger_MemoryCards:                  s_hCurrentGame = new Tiger_Game_Memory_Cards() ;    break ;
-                            case TIGER_GAME_TYPE.Tiger_Anagrams:                     s_hCurrentGame = new Tiger_Game_NPuzzle() ;         break ;
-                            case TIGER_GAME_TYPE.Tiger_Sudoko:                       s_hCurrentGame = new Tiger_Game_Jigsaw() ;          break ;
-                            case TIGER_GAME_TYPE.Tiger_Memory_And_Coordination:      s_hCurrentGame = new Tiger_Game_Balls() ;           break ;
-                            case TIGER_GAME_TYPE.Tiger_Memory_And_Words:             s_hCurrentGame = new Tiger_Game_Memory_Words() ;    break ;
-                            case TIGER_GAME_TYPE.Tiger_Memory_And_Logic:             s_hCurrentGame = new Tiger_Game_Nominoes() ;        break ;
-                            case TIGER_GAME_TYPE.Tiger_Logic_And_Coordination:       s_hCurrentGame = new Tiger_Game_Tiles() ;           break ;
-                            case TIGER_GAME_TYPE.Tiger_Logic_And_Words:              s_hCurrentGame = new Tiger_Game_Anagrams() ;        break ;
-                            case TIGER_GAME_TYPE.Tiger_Logic_And_Codewords:          s_hCurrentGame = new Tiger_Game_Magic() ;           break ;
-                            case TIGER_GAME_TYPE.Tiger_AMazeing:                     s_hCurrentGame = new Tiger_Game_Cows() ;            break ;
-                            case TIGER_GAME_TYPE.Tiger_Memory_And_Logic_And_Coordination:   s_hCurrentGame = new Tiger_Game_Tilt_Maze() ;       break ;
-                            case TIGER_GAME_TYPE.Tiger_Memory_And_Coordination_And_Words:   s_hCurrentGame = new Tiger_Game_Calculation() ;     break ;
-                            case TIGER_GAME_TYPE.Tiger_Memory_And_Words_And_Codewords:    s_hCurrentGame = new Tiger_Game_Animals() ;         break ;
-                            case TIGER_GAME_TYPE.Tiger_Memory_And_Mental_Maths:          s_hCurrentGame = new Tiger_Game_Codewords() ;       break ;
+                            case TIGER_GAME_TYPE.TGT_NPUZZLE:                     s_hCurrentGame = new Tiger_Game_NPuzzle() ;         break ;
+                            case TIGER_GAME_TYPE.TGT_JIGSAW:                       s_hCurrentGame = new Tiger_Game_Jigsaw() ;          break ;
+                            case TIGER_GAME_TYPE.TGT_BALLS:      s_hCurrentGame = new Tiger_Game_Balls() ;           break ;
+                            case TIGER_GAME_TYPE.TGT_MEMORYWORDS:             s_hCurrentGame = new Tiger_Game_Memory_Words() ;    break ;
+                            case TIGER_GAME_TYPE.TGT_NOMINOES:             s_hCurrentGame = new Tiger_Game_Nominoes() ;        break ;
+                            case TIGER_GAME_TYPE.TGT_TILES:       s_hCurrentGame = new Tiger_Game_Tiles() ;           break ;
+                            case TIGER_GAME_TYPE.TGT_ANAGRAMS:              s_hCurrentGame = new Tiger_Game_Anagrams() ;        break ;
+                            case TIGER_GAME_TYPE.TGT_MAGIC:          s_hCurrentGame = new Tiger_Game_Magic() ;           break ;
+                            case TIGER_GAME_TYPE.TGT_COWSANDBULLS:                     s_hCurrentGame = new Tiger_Game_Cows() ;            break ;
+                            case TIGER_GAME_TYPE.TGT_TILTMAZE:   s_hCurrentGame = new Tiger_Game_Tilt_Maze() ;       break ;
+                            case TIGER_GAME_TYPE.TGT_CALCULATION:   s_hCurrentGame = new Tiger_Game_Calculation() ;     break ;
+                            case TIGER_GAME_TYPE.TGT_ANIMALS:    s_hCurrentGame = new Tiger_Game_Animals() ;         break ;
+                            case TIGER_GAME_TYPE.TGT_CODEWORDS:          s_hCurrentGame = new Tiger_Game_Codewords() ;       break ;
                         }
                         if ( s_hCurrentGame != null )
                         {
@@ -900,19 +900,19 @@ namespace BrainTrainer
                         {
                             case TIGER_GAME_TYPE.Tiger_WordGrid:                     s_hCurrentInterface = new WordGridInterface() ;      break ;
                             case TIGER_GAME_TYPE.Tiger_MemoryCards:                  s_hCurrentInterface = new Tiger_Memory_Card_Interface() ;    break ;
-                            case TIGER_GAME_TYPE.Tiger_Anagrams:                     s_hCurrentInterface = new Tiger_NPuzzle_Interface() ;         break ;
-                            case TIGER_GAME_TYPE.Tiger_Sudoko:                       s_hCurrentInterface = new Tiger_Jigsaw_Interface() ;          break ;
-                            case TIGER_GAME_TYPE.Tiger_Memory_And_Coordination:      s_hCurrentInterface = new Tiger_Balls_Interface() ;           break ;
-                            case TIGER_GAME_TYPE.Tiger_Memory_And_Words:             s_hCurrentInterface = new Tiger_Memory_Words_Interface() ;    break ;
-                            case TIGER_GAME_TYPE.Tiger_Memory_And_Logic:             s_hCurrentInterface = new Tiger_Nominoes_Interface() ;        break ;
-                            case TIGER_GAME_TYPE.Tiger_Logic_And_Coordination:       s_hCurrentInterface = new Tiger_Tiles_Interface() ;           break ;
-                            case TIGER_GAME_TYPE.Tiger_Logic_And_Words:              s_hCurrentInterface = new Tiger_Anagrams_Interface() ;        break ;
-                            case TIGER_GAME_TYPE.Tiger_Logic_And_Codewords:          s_hCurrentInterface = new Tiger_Magic_Interface() ;           break ;
-                            case TIGER_GAME_TYPE.Tiger_AMazeing:                     s_hCurrentInterface = new Tiger_Cows_Interface() ;            break ;
-                            case TIGER_GAME_TYPE.Tiger_Memory_And_Logic_And_Coordination:   s_hCurrentInterface = new Tiger_Tilt_Maze_Interface() ;       break ;
-                            case TIGER_GAME_TYPE.Tiger_Memory_And_Coordination_And_Words:   s_hCurrentInterface = new Tiger_Calculation_Interface() ;     break ;
-                            case TIGER_GAME_TYPE.Tiger_Memory_And_Words_And_Codewords:  s_hCurrentInterface = new Tiger_Animals_Interface() ;         break ;
-                            case TIGER_GAME_TYPE.Tiger_Memory_And_Mental_Maths:          s_hCurrentInterface = new Tiger_Codewords_Interface() ;       break ;
+                            case TIGER_GAME_TYPE.TGT_NPUZZLE:                     s_hCurrentInterface = new Tiger_NPuzzle_Interface() ;         break ;
+                            case TIGER_GAME_TYPE.TGT_JIGSAW:                       s_hCurrentInterface = new Tiger_Jigsaw_Interface() ;          break ;
+                            case TIGER_GAME_TYPE.TGT_BALLS:      s_hCurrentInterface = new Tiger_Balls_Interface() ;           break ;
+                            case TIGER_GAME_TYPE.TGT_MEMORYWORDS:             s_hCurrentInterface = new Tiger_Memory_Words_Interface() ;    break ;
+                            case TIGER_GAME_TYPE.TGT_NOMINOES:             s_hCurrentInterface = new Tiger_Nominoes_Interface() ;        break ;
+                            case TIGER_GAME_TYPE.TGT_TILES:       s_hCurrentInterface = new Tiger_Tiles_Interface() ;           break ;
+                            case TIGER_GAME_TYPE.TGT_ANAGRAMS:              s_hCurrentInterface = new Tiger_Anagrams_Interface() ;        break ;
+                            case TIGER_GAME_TYPE.TGT_MAGIC:          s_hCurrentInterface = new Tiger_Magic_Interface() ;           break ;
+                            case TIGER_GAME_TYPE.TGT_COWSANDBULLS:                     s_hCurrentInterface = new Tiger_Cows_Interface() ;            break ;
+                            case TIGER_GAME_TYPE.TGT_TILTMAZE:   s_hCurrentInterface = new Tiger_Tilt_Maze_Interface() ;       break ;
+                            case TIGER_GAME_TYPE.TGT_CALCULATION:   s_hCurrentInterface = new Tiger_Calculation_Interface() ;     break ;
+                            case TIGER_GAME_TYPE.TGT_ANIMALS:  s_hCurrentInterface = new Tiger_Animals_Interface() ;         break ;
+                            case TIGER_GAME_TYPE.TGT_CODEWORDS:          s_hCurrentInterface = new Tiger_Codewords_Interface() ;       break ;
                         }
                         if ( s_hCurrentInterface != null )
                         {

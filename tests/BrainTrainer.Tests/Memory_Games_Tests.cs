@@ -200,7 +200,7 @@ namespace BrainTrainer.Tests
                     {
                         // what Tiger_Game_System does for a multi-stage game between stages
                         Assert.False(hInterface.AllStagesFinished());
-                        Assert.Equal(TIGER_GAME_TYPE.Tiger_Memory_And_Words, hGame.Type);
+                        Assert.Equal(TIGER_GAME_TYPE.TGT_MEMORYWORDS, hGame.Type);
                         hOptions.NewStage(hGame.Type);
                         hGame.NextRound();
                         hInterface.NextRound(m_hDisplay, hGraphics);
