@@ -234,7 +234,7 @@ namespace BrainTrainer
                 }
                 else
                 {
-                    haxDescriptions[i] = String.Format("    {0}", Tiger_Text_System.GetText((TIGER_TEXT_TYPE)((int)TIGER_TEXT_TYPE.TTT_WORDSEARCH + (int)haeGameTypes[i])));
+                    haxDescriptions[i] = String.Format("    {0}", Tiger_Text_System.GetText((TIGER_TEXT_TYPE)((int)TIGER_TEXT_TYPE.TIGER_TEXT_GAME_NAME_0 + (int)haeGameTypes[i])));
                 }
             }
 

@@ -25,7 +25,6 @@ namespace BrainTrainer
         // Blocks read by arithmetic: category names in TIGER_GAME_CATEGORY order, game texts in TIGER_GAME_TYPE order.
         TIGER_TEXT_GAME_TYPE_0 = 10,                          // 4 category names
         TIGER_TEXT_GAME_NAME_0 = 14,                          // 15 game names
-        TTT_WORDSEARCH = TIGER_TEXT_GAME_NAME_0,
         TTT_WORDSEARCH_DESC = TIGER_TEXT_GAME_NAME_0 + 15,    // 15 game descriptions (DialogNewPuzzle)
         WS_INFO = TTT_WORDSEARCH_DESC + 15,                   // 15 intro titles
         WS_INST = WS_INFO + 15,                               // 15 intro instructions

@@ -123,7 +123,7 @@ class DialogOptions : Form
 			if ( hOptions.GetOptionsForType((TIGER_GAME_TYPE)iType).Sizeable )
 			{
 				m_hleTypes.Add((TIGER_GAME_TYPE)iType);
-				listBox1.Items.Add(Tiger_Text_System.GetText((TIGER_TEXT_TYPE) ( (int)TIGER_TEXT_TYPE.TTT_WORDSEARCH + iType )));
+				listBox1.Items.Add(Tiger_Text_System.GetText((TIGER_TEXT_TYPE) ( (int)TIGER_TEXT_TYPE.TIGER_TEXT_GAME_NAME_0 + iType )));
 			}
 		}
 		listBox1.SelectedIndex = 0;

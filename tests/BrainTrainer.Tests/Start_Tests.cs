@@ -85,7 +85,7 @@ namespace BrainTrainer.Tests
 
         internal static string GameName(TIGER_GAME_TYPE eType)
         {
-            return Tiger_Text_System.GetText((TIGER_TEXT_TYPE)((int)TIGER_TEXT_TYPE.TTT_WORDSEARCH + (int)eType));
+            return Tiger_Text_System.GetText((TIGER_TEXT_TYPE)((int)TIGER_TEXT_TYPE.TIGER_TEXT_GAME_NAME_0 + (int)eType));
         }
 
         [Fact]

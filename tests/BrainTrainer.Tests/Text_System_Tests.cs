@@ -21,10 +21,7 @@ namespace BrainTrainer.Tests
             List<int> hliValues = Enum.GetValues(typeof(TIGER_TEXT_TYPE)).Cast<int>().ToList();
             int iGames = (int)TIGER_GAME_TYPE.TGT_MAX;
             AddBlock(hliValues, TIGER_TEXT_TYPE.TIGER_TEXT_GAME_TYPE_0, 4);
-            AddBlock(hliValues, (TIGER_TEXT_TYPE)10, 4);
             AddBlock(hliValues, TIGER_TEXT_TYPE.TIGER_TEXT_GAME_NAME_0, iGames);
-            AddBlock(hliValues, (TIGER_TEXT_TYPE)14, iGames);
-            AddBlock(hliValues, TIGER_TEXT_TYPE.TTT_WORDSEARCH, iGames);
             AddBlock(hliValues, TIGER_TEXT_TYPE.TTT_WORDSEARCH_DESC, iGames);
             AddBlock(hliValues, TIGER_TEXT_TYPE.WS_INFO, iGames);
             AddBlock(hliValues, TIGER_TEXT_TYPE.WS_INST, iGames);
