@@ -548,7 +548,7 @@ namespace BrainTrainer
             if ( !m_hGame.Finished && !m_bFailed )
             {
                 Tiger_Sound_System.PlayOnce(TIGER_SOUND_TYPE.TIGER_SOUND_ERROR_READY);
-                m_hScore.Errors = 1000000;
+                m_hScore.Errors = Tiger_Score_Record.c_iGaveUp;
                 m_iFailedTimer = 0;
 
                 m_bFailed = true;

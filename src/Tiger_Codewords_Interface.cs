@@ -1430,7 +1430,7 @@ namespace BrainTrainer
                 Tiger_Sound_System.PlayOnce(TIGER_SOUND_TYPE.TIGER_SOUND_FAILURE);
 
                 m_iFailedTimer = 0;
-                m_hScore.Errors = 1000000;
+                m_hScore.Errors = Tiger_Score_Record.c_iGaveUp;
                 m_bFailed = true;
             }
         }

@@ -499,7 +499,7 @@ namespace BrainTrainer
             if (m_eState != TILT_MAZE_STATE.TMS_WAITING && m_eState != TILT_MAZE_STATE.TMS_ANIMATING)
                 return;
             Tiger_Sound_System.PlayOnce(TIGER_SOUND_TYPE.TIGER_SOUND_TYPE_FAILURE);
-            m_hScore.Errors = 1000000;
+            m_hScore.Errors = Tiger_Score_Record.c_iGaveUp;
             m_iFailedTimer = 0;
             m_eState = TILT_MAZE_STATE.TMS_FAILED;
         }

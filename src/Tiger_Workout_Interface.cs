@@ -738,10 +738,10 @@ protected Interface_Element_Box		m_hBox, m_hControlBox;
 						m_hBreakdown.AddText(	i+1 + ".", 0, hLayout.InterfaceFontName, 8, m_iSummaryFontSize, hColour, false);
 
 						hColour			= hLayout.BoardFontColour;
-						m_hBreakdown.AddText(	Tiger_Text_System.GetText((TIGER_TEXT_TYPE)((int)eGameCategory+10)),	1, hLayout.InterfaceFontName, 8, m_iSummaryFontSize, hColour, false);
+						m_hBreakdown.AddText(	Tiger_Text_System.GetText(TIGER_TEXT_TYPE.TIGER_TEXT_GAME_TYPE_0 + (int)eGameCategory),	1, hLayout.InterfaceFontName, 8, m_iSummaryFontSize, hColour, false);
 
 						hColour			= hLayout.BoardFontColour;
-						m_hBreakdown.AddText(	Tiger_Text_System.GetText((TIGER_TEXT_TYPE)((int)eGameType+14)), 2, hLayout.InterfaceFontName, 8, m_iSummaryFontSize, hColour, false);
+						m_hBreakdown.AddText(	Tiger_Text_System.GetText(TIGER_TEXT_TYPE.TIGER_TEXT_GAME_NAME_0 + (int)eGameType), 2, hLayout.InterfaceFontName, 8, m_iSummaryFontSize, hColour, false);
 					}
 				}
 

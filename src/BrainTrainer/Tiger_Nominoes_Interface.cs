@@ -801,7 +801,7 @@ namespace BrainTrainer
 			if ( !m_hGame.Finished && !m_bFailed )
 			{
 				// Indicate the level of pain to the score system.
-				m_hScore.Errors = 1000000;
+				m_hScore.Errors = Tiger_Score_Record.c_iGaveUp;
 				Tiger_Sound_System.PlayOnce( TIGER_SOUND_TYPE.SOUND_PUZZLE_OVER );
 
 				// Show some text that explains how rubbish the player is.

@@ -628,7 +628,7 @@ namespace BrainTrainer
 
             Tiger_Sound_System.PlayOnce(TIGER_SOUND_TYPE.FAILURE_GAME);
             
-            m_hScore.Errors = 1000000;
+            m_hScore.Errors = Tiger_Score_Record.c_iGaveUp;
 
             m_iFailedTimer = 0;
             m_bFailed = true;

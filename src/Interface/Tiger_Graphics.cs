@@ -59,7 +59,7 @@ class Tiger_Graphics
 	[return: MarshalAs(UnmanagedType.U1)]
 	public static bool Initialise()
 	{
-		for ( int iIndex = 0; iIndex < 20; iIndex++ )
+		for ( int iIndex = 0; iIndex < s_haxImagePaths.Length; iIndex++ )
 		{
 			Bitmap hBitmap;
 
@@ -108,9 +108,9 @@ class Tiger_Graphics
 
 		int iOffset = 20;
 		{
-			for ( int iIndex = 0; iIndex < 15; iIndex++ )
+			for ( int iIndex = 0; iIndex < (int)TIGER_GAME_TYPE.TGT_MAX; iIndex++ )
 			{
-				if ( iIndex == 4 )
+				if ( iIndex == (int)TIGER_GAME_TYPE.TGT_BALLS )
 				{
 					s_haxBitmaps[ iIndex + iOffset ] = null;
 				}

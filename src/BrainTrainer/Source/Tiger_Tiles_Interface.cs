@@ -841,7 +841,7 @@ namespace BrainTrainer
 
 				m_iFailedTimer = 0;
 
-				m_hScore.Errors = 1000000;
+				m_hScore.Errors = Tiger_Score_Record.c_iGaveUp;
 
 				m_bFailed = true;
 			}

@@ -986,7 +986,7 @@ namespace BrainTrainer
                 m_hStatusDisplay.SetTextForElement(Tiger_Text_System.GetText(TIGER_TEXT_TYPE.GTEXT_FAILURE), (int)m_iStatusRef);
 
                 m_iFailedTimer = 0;
-                m_hScore.Errors = 1000000;
+                m_hScore.Errors = Tiger_Score_Record.c_iGaveUp;
                 m_eState = MAGIC_STATE.STATE_Failure;
                 return;
             }
