@@ -136,14 +136,14 @@ namespace BrainTrainer
 
                 try
                 {
-                    axAnimals[0] = Tiger_Graphics.GetBitmap(TIGER_IMAGE_TYPE.IMAGE_ANIMAL_BEAN);
-                    axAnimals[1] = Tiger_Graphics.GetBitmap(TIGER_IMAGE_TYPE.IMAGE_ANIMAL_CANE);
-                    axAnimals[2] = Tiger_Graphics.GetBitmap(TIGER_IMAGE_TYPE.IMAGE_ANIMAL_COW);
-                    axAnimals[3] = Tiger_Graphics.GetBitmap(TIGER_IMAGE_TYPE.IMAGE_ANIMAL_POND);
-                    axAnimals[4] = Tiger_Graphics.GetBitmap(TIGER_IMAGE_TYPE.IMAGE_ANIMAL_HORSE);
-                    axAnimals[5] = Tiger_Graphics.GetBitmap(TIGER_IMAGE_TYPE.IMAGE_ANIMAL_SHIP);
-                    axAnimals[6] = Tiger_Graphics.GetBitmap(TIGER_IMAGE_TYPE.IMAGE_ANIMAL_LIME);
-                    axAnimals[7] = Tiger_Graphics.GetBitmap(TIGER_IMAGE_TYPE.IMAGE_ANIMAL_PIG);
+                    axAnimals[0] = Tiger_Graphics.GetBitmap(TIGER_IMAGE_TYPE.IMAGE_ANIMAL_CAT);
+                    axAnimals[1] = Tiger_Graphics.GetBitmap(TIGER_IMAGE_TYPE.IMAGE_ANIMAL_COW);
+                    axAnimals[2] = Tiger_Graphics.GetBitmap(TIGER_IMAGE_TYPE.IMAGE_ANIMAL_CROW);
+                    axAnimals[3] = Tiger_Graphics.GetBitmap(TIGER_IMAGE_TYPE.IMAGE_ANIMAL_SHEEP);
+                    axAnimals[4] = Tiger_Graphics.GetBitmap(TIGER_IMAGE_TYPE.IMAGE_ANIMAL_CAT_OUTLINE);
+                    axAnimals[5] = Tiger_Graphics.GetBitmap(TIGER_IMAGE_TYPE.IMAGE_ANIMAL_COW_OUTLINE);
+                    axAnimals[6] = Tiger_Graphics.GetBitmap(TIGER_IMAGE_TYPE.IMAGE_ANIMAL_CROW_OUTLINE);
+                    axAnimals[7] = Tiger_Graphics.GetBitmap(TIGER_IMAGE_TYPE.IMAGE_ANIMAL_SHEEP_OUTLINE);
                 } 
                 catch (Exception hEx) 
                 {

@@ -326,9 +326,9 @@ namespace BrainTrainer
                         int iBitmapTop = iTop3 + (iHeight4 - iTop3 - iMaxHeight) / 2;
                         int iLeft7 = iGap + m_xIntRect.Left;
                         int iBordSize = Interface_Element_Box.GetMargin(TIGER_SURROUND_STYLE.TIGER_SURROUND_STYLE_LOWERED);
-                        Bitmap hBitmap3 = Tiger_Graphics.GetBitmap(TIGER_IMAGE_TYPE.TIGER_IMAGE_MEDIUM_INCREASE);
-                        Bitmap hBitmap4 = Tiger_Graphics.GetBitmap(TIGER_IMAGE_TYPE.TIGER_IMAGE_STRAIGHT);
-                        Bitmap hBitmap5 = Tiger_Graphics.GetBitmap(TIGER_IMAGE_TYPE.TIGER_IMAGE_MEDIUM_DECREASE);
+                        Bitmap hBitmap3 = Tiger_Graphics.GetBitmap(TIGER_IMAGE_TYPE.TIGER_IMAGE_ARROW_DOWN);
+                        Bitmap hBitmap4 = Tiger_Graphics.GetBitmap(TIGER_IMAGE_TYPE.TIGER_IMAGE_ARROW_NONE);
+                        Bitmap hBitmap5 = Tiger_Graphics.GetBitmap(TIGER_IMAGE_TYPE.TIGER_IMAGE_ARROW_UP);
                         for (int i = 0; i < iNumStages; ++i)
                         {
                             int iStageDelta = CalculateDeltaForStage(i);

@@ -131,11 +131,10 @@ namespace BrainTrainer.Tests
             using (Graphics hGraphics = hForm.CreateGraphics())
                 hSummary.Initialise(null, hForm, new DisplayData { ClientRect = hForm.ClientRectangle }, hGraphics);
 
-            // Tiger_Graphics' images 17, 18, 19 are Images\arrow_down, arrow_none, arrow_up.
-            Assert.Same(Tiger_Graphics.GetBitmap((TIGER_IMAGE_TYPE)17), hSummary.Arrow(0));
-            Assert.Same(Tiger_Graphics.GetBitmap((TIGER_IMAGE_TYPE)19), hSummary.Arrow(1));
-            Assert.Same(Tiger_Graphics.GetBitmap((TIGER_IMAGE_TYPE)18), hSummary.Arrow(2));
-            Assert.Same(Tiger_Graphics.GetBitmap((TIGER_IMAGE_TYPE)18), hSummary.Arrow(3));
+            Assert.Same(Tiger_Graphics.GetBitmap(TIGER_IMAGE_TYPE.TIGER_IMAGE_ARROW_DOWN), hSummary.Arrow(0));
+            Assert.Same(Tiger_Graphics.GetBitmap(TIGER_IMAGE_TYPE.TIGER_IMAGE_ARROW_UP), hSummary.Arrow(1));
+            Assert.Same(Tiger_Graphics.GetBitmap(TIGER_IMAGE_TYPE.TIGER_IMAGE_ARROW_NONE), hSummary.Arrow(2));
+            Assert.Same(Tiger_Graphics.GetBitmap(TIGER_IMAGE_TYPE.TIGER_IMAGE_ARROW_NONE), hSummary.Arrow(3));
 
             Tiger_Game_System.ExitAllInterfaces();
             hForm.Close();
