@@ -291,7 +291,7 @@ namespace BrainTrainer
                     hLayout.BoardFontColour,
                     iInfoWidth,
                     60,
-                    FONT_STYLE_TYPE.FONT_STYLE_NORMAL,
+                    (uint)(TIGER_TEXT_ALIGN.TTA_CENTRE | TIGER_TEXT_ALIGN.TTA_CENTRE_VERTICAL),
                     0
                     );
 
@@ -301,7 +301,7 @@ namespace BrainTrainer
                     hLayout.BoardFontColour,
                     iInfoWidth,
                     60,
-                    FONT_STYLE_TYPE.FONT_STYLE_NORMAL,
+                    (uint)(TIGER_TEXT_ALIGN.TTA_CENTRE | TIGER_TEXT_ALIGN.TTA_CENTRE_VERTICAL),
                     1
                     );
                 m_hInfoList.SizeElements(hGraphics);
@@ -339,7 +339,7 @@ namespace BrainTrainer
                     hLayout.BoardFontColour,
                     iInfoWidth,
                     80,
-                    FONT_STYLE_TYPE.FONT_STYLE_NORMAL,
+                    (uint)(TIGER_TEXT_ALIGN.TTA_CENTRE | TIGER_TEXT_ALIGN.TTA_CENTRE_VERTICAL),
                     0
                     );
 
@@ -349,7 +349,7 @@ namespace BrainTrainer
                     hLayout.BoardFontColour,
                     iInfoWidth,
                     80,
-                    FONT_STYLE_TYPE.FONT_STYLE_ITALIC,
+                    (uint)(TIGER_TEXT_ALIGN.LEFT | TIGER_TEXT_ALIGN.TTA_CENTRE_VERTICAL),
                     1
                     );
 
@@ -372,7 +372,7 @@ namespace BrainTrainer
                     hLayout.BoardFontColour,
                     iInfoWidth,
                     80,
-                    FONT_STYLE_TYPE.FONT_STYLE_NORMAL,
+                    (uint)(TIGER_TEXT_ALIGN.TTA_CENTRE | TIGER_TEXT_ALIGN.TTA_CENTRE_VERTICAL),
                     0
                     );
 
@@ -398,7 +398,7 @@ namespace BrainTrainer
                     hLayout.BoardFontColour,
                     iBoardSize,
                     iGameSize,
-                    FONT_STYLE_TYPE.FONT_STYLE_BOLD,
+                    (uint)TIGER_TEXT_ALIGN.TTA_CENTRE,
                     0
                     );
 
@@ -408,7 +408,7 @@ namespace BrainTrainer
                     hLayout.BoardFontColour,
                     iInfoWidth,
                     iGameSize,
-                    FONT_STYLE_TYPE.FONT_STYLE_NORMAL,
+                    (uint)(TIGER_TEXT_ALIGN.TTA_CENTRE | TIGER_TEXT_ALIGN.TTA_CENTRE_VERTICAL),
                     1
                     );
 
@@ -431,7 +431,7 @@ namespace BrainTrainer
                     hLayout.BoardFontColour,
                     iTextSize,
                     iGameSize,
-                    FONT_STYLE_TYPE.FONT_STYLE_NORMAL,
+                    (uint)(TIGER_TEXT_ALIGN.TTA_CENTRE | TIGER_TEXT_ALIGN.TTA_CENTRE_VERTICAL),
                     0
                     );
 

@@ -118,10 +118,10 @@ namespace BrainTrainer
 			}
 
 			// Add tooltips
-			m_haxButtons[ 0 ].AddToolTip(Tiger_Text_System.GetText(TIGER_TEXT_TYPE.TT_LAUNCH_1TTIP), (uint) TIGER_TOOLTIP_TIMEOUT.TTTO_MEDIUM, hGraphics);
-			m_haxButtons[ 1 ].AddToolTip(Tiger_Text_System.GetText(TIGER_TEXT_TYPE.TT_LAUNCH_2TTIP), (uint) TIGER_TOOLTIP_TIMEOUT.TTTO_MEDIUM, hGraphics);
-			m_haxButtons[ 2 ].AddToolTip(Tiger_Text_System.GetText(TIGER_TEXT_TYPE.TT_LAUNCH_3TTIP), (uint) TIGER_TOOLTIP_TIMEOUT.TTTO_MEDIUM, hGraphics);
-			m_haxButtons[ 3 ].AddToolTip(Tiger_Text_System.GetText(TIGER_TEXT_TYPE.TT_LAUNCH_4TTIP), (uint) TIGER_TOOLTIP_TIMEOUT.TTTO_MEDIUM, hGraphics);
+			m_haxButtons[ 0 ].AddToolTip(Tiger_Text_System.GetText(TIGER_TEXT_TYPE.TT_LAUNCH_1TTIP), (uint)(TIGER_ALIGN.CENTER_X | TIGER_ALIGN.MIN_Y), hGraphics);
+			m_haxButtons[ 1 ].AddToolTip(Tiger_Text_System.GetText(TIGER_TEXT_TYPE.TT_LAUNCH_2TTIP), (uint)(TIGER_ALIGN.CENTER_X | TIGER_ALIGN.MIN_Y), hGraphics);
+			m_haxButtons[ 2 ].AddToolTip(Tiger_Text_System.GetText(TIGER_TEXT_TYPE.TT_LAUNCH_3TTIP), (uint)(TIGER_ALIGN.CENTER_X | TIGER_ALIGN.MIN_Y), hGraphics);
+			m_haxButtons[ 3 ].AddToolTip(Tiger_Text_System.GetText(TIGER_TEXT_TYPE.TT_LAUNCH_4TTIP), (uint)(TIGER_ALIGN.CENTER_X | TIGER_ALIGN.MIN_Y), hGraphics);
 
 			for ( int i = 0 ; i < 4 ; i++ )
 			{

@@ -92,7 +92,7 @@ namespace BrainTrainer
 																			iButtonSize,
 																			1,
 																			16u,
-																			TIGER_PRELIGHT_STYLE.PRELIGHT_NORMAL,
+																			0,
 																			TIGER_BUTTON_STYLE.BUTTON_FROM_COLOUR,
 																			TIGER_BUTTON_STYLE.BUTTON_FROM_COLOUR,
 																			TIGER_BUTTON_STYLE.BUTTON_FROM_COLOUR,

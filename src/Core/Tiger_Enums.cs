@@ -361,20 +361,6 @@ namespace BrainTrainer
         CENTER_X = 16,
     }
 
-    // Passed as the tool tip's alignment mask: centred under the button (16 | 1).
-    public enum TIGER_TOOLTIP_TIMEOUT : uint
-    {
-        TTTO_MEDIUM = 17,
-    }
-
-    // Animals passes these where the other games pass the alignment 18 / 16 / 10.
-    public enum FONT_STYLE_TYPE : uint
-    {
-        FONT_STYLE_ITALIC = 10,
-        FONT_STYLE_BOLD = 16,
-        FONT_STYLE_NORMAL = 18,
-    }
-
     // Index into Tiger_Graphics.s_haxImagePaths (0..19).
     public enum TIGER_IMAGE_TYPE
     {
@@ -501,17 +487,5 @@ namespace BrainTrainer
         NONE = -1,
         INTRO = 0,
         PLAY,
-    }
-
-    // Passed where Tiger_Button_Options takes the uint alignment (the cards are placed by their top-left corner).
-    public static class TIGER_BUTTON_WIDTH
-    {
-        public const uint HUGE = 9u;
-    }
-
-    // Passed where Tiger_Button_Options takes the int button ID (the workout screen's OK button is ID 0).
-    public static class TIGER_PRELIGHT_STYLE
-    {
-        public const int PRELIGHT_NORMAL = 0;
     }
 }

@@ -58,11 +58,6 @@ namespace BrainTrainer
             return AddText(sText, sFont, xColour, iFontSize, iWidthPercent, uAlign, (int)eStyle);
         }
 
-        public int AddText(string sText, string sFont, Color xColour, int iFontSize, int iWidthPercent, FONT_STYLE_TYPE eAlign, int iStyle)
-        {
-            return AddText(sText, sFont, xColour, iFontSize, iWidthPercent, (uint)eAlign, iStyle);
-        }
-
         public void AddSectionBoundary(int iThickness, Color xColour)
         {
             Line hLine = new Line();

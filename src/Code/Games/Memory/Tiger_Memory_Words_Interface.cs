@@ -233,7 +233,7 @@ namespace BrainTrainer
 				Color hButtonCol1 = hOptions.BoardColour;
 				Color hButtonCol2 = hOptions.BoardColour;
 				Color hButtonFontCol = hOptions.BoardFontColour;
-				Tiger_Button_Options hButtonTextOptions = new Tiger_Button_Options(null, null, hOptions.BoardFontName, hButtonFontCol, 8, iSize, 90, true, 0, 0, 0, 0, 0, TIGER_BUTTON_WIDTH.HUGE, 0, TIGER_BUTTON_STYLE.P_RAISED, TIGER_BUTTON_STYLE.P_RAISED, TIGER_BUTTON_STYLE.P_LOWERED, true, false, true, false, hButtonCol2, hButtonCol1);
+				Tiger_Button_Options hButtonTextOptions = new Tiger_Button_Options(null, null, hOptions.BoardFontName, hButtonFontCol, 8, iSize, 90, true, 0, 0, 0, 0, 0, (uint)(TIGER_ALIGN.MIN_X | TIGER_ALIGN.MIN_Y), 0, TIGER_BUTTON_STYLE.P_RAISED, TIGER_BUTTON_STYLE.P_RAISED, TIGER_BUTTON_STYLE.P_LOWERED, true, false, true, false, hButtonCol2, hButtonCol1);
 
 				iButtonWidth = 0;
 				iButtonHeight = 0;
@@ -268,7 +268,7 @@ namespace BrainTrainer
 			Color hCol20 = hOptions.MemoryWordsLoweredCol;
 			Color hCol3 = hOptions.MemoryWordsRaisedCol;
 			Color hCol4 = hOptions.BoardFontColour;
-			Tiger_Button_Options hButtonOptions = new Tiger_Button_Options(null, null, hOptions.BoardFontName, hCol4, 8, iSize, 90, false, 0, 0, iButtonWidth, iButtonHeight, 0, TIGER_BUTTON_WIDTH.HUGE, 0, TIGER_BUTTON_STYLE.P_LOWERED, TIGER_BUTTON_STYLE.P_RAISED, TIGER_BUTTON_STYLE.P_RAISED, true, false, true, false, hCol3, hCol20);
+			Tiger_Button_Options hButtonOptions = new Tiger_Button_Options(null, null, hOptions.BoardFontName, hCol4, 8, iSize, 90, false, 0, 0, iButtonWidth, iButtonHeight, 0, (uint)(TIGER_ALIGN.MIN_X | TIGER_ALIGN.MIN_Y), 0, TIGER_BUTTON_STYLE.P_LOWERED, TIGER_BUTTON_STYLE.P_RAISED, TIGER_BUTTON_STYLE.P_RAISED, true, false, true, false, hCol3, hCol20);
 
 			String[] strlxWords = m_hlxWords.ToArray();
 			Array.Sort(strlxWords);
