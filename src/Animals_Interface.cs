@@ -945,12 +945,12 @@ namespace BrainTrainer
             m_hGreyscaleGradient = new Bitmap(iWidth, iHeight, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
             int colVal, actVal;
             Color c;
-            int wmh = (65535 / (iWidth + iHeight - 2));
+            int iGreyStep = (65535 / (iWidth + iHeight - 2));
             for (y = 0; y < iHeight; ++y)
             {
                 for (x = 0; x < iWidth; ++x)
                 {
-                    actVal = ((x + y) * wmh) >> 8;
+                    actVal = ((x + y) * iGreyStep) >> 8;
                     colVal = actVal + Int32.MinValue + (actVal << 8) + (actVal << 16);
                     c = Color.FromArgb(colVal);
                     m_hGreyscaleGradient.SetPixel(x, y, c);

@@ -41,8 +41,8 @@ namespace BrainTrainer
         {
             bool bResult = true;
 
-            const Int32 uVersion = 0;
-            hWriter.Write(uVersion);
+            const Int32 iVersion = 0;
+            hWriter.Write(iVersion);
 
             SaveData_V0 setData = new SaveData_V0();
             setData.m_bEnabled = this.m_bEnabled;
@@ -55,8 +55,8 @@ namespace BrainTrainer
             Tiger_Handle_Saver hSaver = Tiger_Handle_Saver.Instance;
             hSaver.SaveSerializableHandle((System.Runtime.Serialization.ISerializable)m_hBitmap, hStream, hWriter, hFormatter);
 
-            const Int32 uEndTag = 1585996407;
-            hWriter.Write(uEndTag);
+            const Int32 iEndTag = 1585996407;
+            hWriter.Write(iEndTag);
 
             return bResult;
         }
@@ -65,9 +65,9 @@ namespace BrainTrainer
         {
             bool bResult = true;
 
-            Int32 uVersion = hReader.ReadInt32();
+            Int32 iVersion = hReader.ReadInt32();
 
-            if (uVersion != 0)
+            if (iVersion != 0)
             {
                 bResult = false;
             }
@@ -82,10 +82,10 @@ namespace BrainTrainer
                 this.m_hBitmap = (System.Drawing.Image)Tiger_Handle_Saver.Instance.LoadSerializableHandle(hStream, hReader, hFormatter);
             }
 
-            const Int32 uEndTag = 1585996407;
+            const Int32 iEndTag = 1585996407;
 
-            Int32 uInseredEndTag = hReader.ReadInt32();
-            if (uInseredEndTag != uEndTag)
+            Int32 iReadEndTag = hReader.ReadInt32();
+            if (iReadEndTag != iEndTag)
             {
                 bResult = false;
             }

@@ -51,8 +51,8 @@ namespace BrainTrainer
         {
             bool bResult = true;
 
-            const Int32 uVersion = 0;
-            hWriter.Write(uVersion);
+            const Int32 iVersion = 0;
+            hWriter.Write(iVersion);
 
             SaveData_V0 setData = new SaveData_V0();
             setData.m_bBold = this.m_bBold;
@@ -67,8 +67,8 @@ namespace BrainTrainer
 
             hFormatter.Serialize((System.IO.Stream)hStream, (object)setData);
 
-            const Int32 uEndTag = 684881226;
-            hWriter.Write(uEndTag);
+            const Int32 iEndTag = 684881226;
+            hWriter.Write(iEndTag);
 
             return bResult;
         }
@@ -77,9 +77,9 @@ namespace BrainTrainer
         {
             bool bResult = true;
 
-            Int32 uVersion = hReader.ReadInt32();
+            Int32 iVersion = hReader.ReadInt32();
 
-            if (uVersion != 0)
+            if (iVersion != 0)
             {
                 bResult = false;
             }
@@ -97,10 +97,10 @@ namespace BrainTrainer
                 this.m_xColour = setData.m_xColour;
             }
 
-            const Int32 uEndTag = 684881226;
+            const Int32 iEndTag = 684881226;
 
-            Int32 uInseredEndTag = hReader.ReadInt32();
-            if (uInseredEndTag != uEndTag)
+            Int32 iReadEndTag = hReader.ReadInt32();
+            if (iReadEndTag != iEndTag)
             {
                 bResult = false;
             }

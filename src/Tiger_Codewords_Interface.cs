@@ -412,13 +412,13 @@ namespace BrainTrainer
             m_iKeyCellsX = (m_iNumCodes + 1) / 2;
             int KeyCellsX = m_iKeyCellsX < size ? size : m_iKeyCellsX;
 
-            int cocellsX = KeyCellsX + 4; // includes border/space
+            int totalCellsX = KeyCellsX + 4; // includes border/space
             int cocellsY = size + 4;
 
             int spaceSize = hOptions.CodewordsGridThickness * (size - 1) + Interface_Element_Box.GetMargin(TIGER_SURROUND_STYLE.TIGER_SURROUND_RECTANGLE) * 2;
 
             int cellSizeY = (m_xIntRect.Height - (posy * 2 + spaceSize)) / cocellsY;
-            int cellSizeX = (m_xIntRect.Width - (posx * 2 + spaceSize)) / cocellsX;
+            int cellSizeX = (m_xIntRect.Width - (posx * 2 + spaceSize)) / totalCellsX;
 
             // index census is much bigger than other cells
             int indexSize = cellSizeX * 4 / 3;

@@ -93,7 +93,7 @@ namespace BrainTrainer
 			int	iSize = m_iSizeX * m_iSizeY;
 			int i,x,y;
 
-			int iNumEdges = hOptions.Tiles.NumEdgeTypes;
+			int iNumEdgeTypes = hOptions.Tiles.NumEdgeTypes;
 
 			m_haxGrid = new Tiger_Edge_Tile[iSize];
 			m_haxInitialGrid = new Tiger_Edge_Tile[iSize];
@@ -124,25 +124,25 @@ namespace BrainTrainer
 			// array which determine the sequence in which we fill the edges.
 			// The edge sequence is randomised.
 
-			int iNumSquares = (m_iSizeX - 1) * m_iSizeY + (m_iSizeY - 1) * m_iSizeX;
+			int iNumInnerEdges = (m_iSizeX - 1) * m_iSizeY + (m_iSizeY - 1) * m_iSizeX;
 
-			int[] ehiEdgeSequence = new int[iNumSquares];
+			int[] haiEdgeSequence = new int[iNumInnerEdges];
 
-			for(i=0 ; i<iNumSquares ; i++)
+			for(i=0 ; i<iNumInnerEdges ; i++)
 			{
-				ehiEdgeSequence[i] = (i * (iNumEdges - 1)) / iNumSquares + 1;
+				haiEdgeSequence[i] = (i * (iNumEdgeTypes - 1)) / iNumInnerEdges + 1;
 			}
 
 			Random rndGen = new Random();
 
 			int ix;
-			int iss;
-			for(i=0 ; i<iNumSquares ; i++)
+			int iSwap;
+			for(i=0 ; i<iNumInnerEdges ; i++)
 			{
-				ix = rndGen.Next(0, iNumSquares);
-				iss = ehiEdgeSequence[i];
-				ehiEdgeSequence[i] = ehiEdgeSequence[ix];
-				ehiEdgeSequence[ix] = iss;
+				ix = rndGen.Next(0, iNumInnerEdges);
+				iSwap = haiEdgeSequence[i];
+				haiEdgeSequence[i] = haiEdgeSequence[ix];
+				haiEdgeSequence[ix] = iSwap;
 			}
 
 
@@ -155,8 +155,8 @@ namespace BrainTrainer
 				for(y=0 ; y<m_iSizeY ; y++)
 				{
 					iSq = x + y*m_iSizeX;
-					m_haxInitialGrid[iSq].SetEdge(TIGER_GRID_DIRECTION.GRID_EAST, ehiEdgeSequence[iSeq]);
-					m_haxInitialGrid[iSq + 1].SetEdge(TIGER_GRID_DIRECTION.GRID_WEST, ehiEdgeSequence[iSeq]);
+					m_haxInitialGrid[iSq].SetEdge(TIGER_GRID_DIRECTION.GRID_EAST, haiEdgeSequence[iSeq]);
+					m_haxInitialGrid[iSq + 1].SetEdge(TIGER_GRID_DIRECTION.GRID_WEST, haiEdgeSequence[iSeq]);
 					iSeq++;
 				}
 			}
@@ -166,8 +166,8 @@ namespace BrainTrainer
 				for(x=0 ; x<m_iSizeX ; x++)
 				{
 					iSq = x + y*m_iSizeX;
-					m_haxInitialGrid[iSq].SetEdge(TIGER_GRID_DIRECTION.GRID_NORTH, ehiEdgeSequence[iSeq]);
-					m_haxInitialGrid[iSq + m_iSizeX].SetEdge(TIGER_GRID_DIRECTION.GRID_SOUTH, ehiEdgeSequence[iSeq]);
+					m_haxInitialGrid[iSq].SetEdge(TIGER_GRID_DIRECTION.GRID_NORTH, haiEdgeSequence[iSeq]);
+					m_haxInitialGrid[iSq + m_iSizeX].SetEdge(TIGER_GRID_DIRECTION.GRID_SOUTH, haiEdgeSequence[iSeq]);
 					iSeq++;
 				}
 			}

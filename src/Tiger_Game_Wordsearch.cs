@@ -357,11 +357,11 @@ namespace BrainTrainer
                     {
                         //Now test if we have already found it or not
                         m_hPattern = hxWord;
-                        List<String> heckAlreadyFound = m_hWordsFound.FindAll( StringMatch );
+                        List<String> hlxAlreadyFound = m_hWordsFound.FindAll( StringMatch );
                         m_hPattern = null;
                         //Stop counting after max words to find. 
-                        if( heckAlreadyFound != null &&
-                            heckAlreadyFound.Count == hCheck.Count )
+                        if( hlxAlreadyFound != null &&
+                            hlxAlreadyFound.Count == hCheck.Count )
                         {
                             return( TIGER_CHOICE_FEEDBACK.TIGER_CHOICE_DUPLICATE );
                         }

@@ -164,26 +164,24 @@ namespace BrainTrainer
 		public bool SaveToStream( System.IO.Stream hStream, System.IO.BinaryWriter hWriter, System.Runtime.Serialization.IFormatter hFormatter )
 		{
 			bool bRet = true;
-			int iTilt_Maze = TILT_MAZE_V0;
-			hWriter.Write( iTilt_Maze );
+			hWriter.Write( TILT_MAZE_V0 );
 
 			// Version 0
-			SaveData_V0 hSavedGears_V0 = new SaveData_V0();
+			SaveData_V0 hSaveData = new SaveData_V0();
 
-			hSavedGears_V0.m_haxCells = m_haxCells;
-			hSavedGears_V0.m_hRNG = m_hRNG;
-			hSavedGears_V0.m_iArraySize = m_iArraySize;
-			hSavedGears_V0.m_iEndNode = m_iEndNode;
-			hSavedGears_V0.m_iNumRouteCells = m_iNumRouteCells;
-			hSavedGears_V0.m_iNumRouteNodes = m_iNumRouteNodes;
-			hSavedGears_V0.m_iSizeX = m_iSizeX;
-			hSavedGears_V0.m_iSizeY = m_iSizeY;
-			hSavedGears_V0.m_iStartNode = m_iStartNode;
+			hSaveData.m_haxCells = m_haxCells;
+			hSaveData.m_hRNG = m_hRNG;
+			hSaveData.m_iArraySize = m_iArraySize;
+			hSaveData.m_iEndNode = m_iEndNode;
+			hSaveData.m_iNumRouteCells = m_iNumRouteCells;
+			hSaveData.m_iNumRouteNodes = m_iNumRouteNodes;
+			hSaveData.m_iSizeX = m_iSizeX;
+			hSaveData.m_iSizeY = m_iSizeY;
+			hSaveData.m_iStartNode = m_iStartNode;
 
-			hFormatter.Serialize( hStream, hSavedGears_V0 );
+			hFormatter.Serialize( hStream, hSaveData );
 
-			int iTiltMaze = TILT_MAZE_POSTX;
-			hWriter.Write( iTiltMaze );
+			hWriter.Write( TILT_MAZE_POSTX );
 
 			return bRet;
 		}
@@ -207,21 +205,21 @@ namespace BrainTrainer
 			else
 			{
 				// Version 0.
-				SaveData_V0 hSavedGears_V0 = (SaveData_V0)hFormatter.Deserialize( hStream );
+				SaveData_V0 hSaveData = (SaveData_V0)hFormatter.Deserialize( hStream );
 
-				m_haxCells = hSavedGears_V0.m_haxCells;
-				m_hRNG = hSavedGears_V0.m_hRNG;
-				m_iArraySize = hSavedGears_V0.m_iArraySize;
-				m_iEndNode = hSavedGears_V0.m_iEndNode;
-				m_iNumRouteCells = hSavedGears_V0.m_iNumRouteCells;
-				m_iNumRouteNodes = hSavedGears_V0.m_iNumRouteNodes;
-				m_iSizeX = hSavedGears_V0.m_iSizeX;
-				m_iSizeY = hSavedGears_V0.m_iSizeY;
-				m_iStartNode = hSavedGears_V0.m_iStartNode;
+				m_haxCells = hSaveData.m_haxCells;
+				m_hRNG = hSaveData.m_hRNG;
+				m_iArraySize = hSaveData.m_iArraySize;
+				m_iEndNode = hSaveData.m_iEndNode;
+				m_iNumRouteCells = hSaveData.m_iNumRouteCells;
+				m_iNumRouteNodes = hSaveData.m_iNumRouteNodes;
+				m_iSizeX = hSaveData.m_iSizeX;
+				m_iSizeY = hSaveData.m_iSizeY;
+				m_iStartNode = hSaveData.m_iStartNode;
 			}
 
-			int iTiltMaze = hReader.ReadInt32();
-			if( iTiltMaze != TILT_MAZE_POSTX )
+			int iEndMarker = hReader.ReadInt32();
+			if( iEndMarker != TILT_MAZE_POSTX )
 			{
 				bRet = false;
 			}

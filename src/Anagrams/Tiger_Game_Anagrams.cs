@@ -286,29 +286,29 @@ namespace BrainTrainer
 		        throw new Tiger_Generic_Exception("Cannot retrieve game options");
 	        }
 
-	        int iStramash = hOptions.Anagrams.NumWordsPerStage;
+	        int iWordsPerStage = hOptions.Anagrams.NumWordsPerStage;
 
 	        // First: Join the words together that we will constrain to
-	        int iStart = iRound * iStramash;
+	        int iStart = iRound * iWordsPerStage;
 
 	        // Determine strlen.
 	        int iSourceStrlen = 0;
-	        for (int iI = iStart; iI < (iStart + iStramash); ++iI)
+	        for (int iI = iStart; iI < (iStart + iWordsPerStage); ++iI)
 	        {
 		        iSourceStrlen = iSourceStrlen + m_haxAnagrams[iI].Length ;
 	        }
 
 	        // Copy the words out.
 	        char[] cSource = new char[iSourceStrlen];
-	        int strptr = 0;
-	        for (int iI = iStart; iI < (iStart + iStramash); ++iI)
+	        int iCopyPos = 0;
+	        for (int iI = iStart; iI < (iStart + iWordsPerStage); ++iI)
 	        {
 		        // Find the get of the word.
 		        char[] strSrcTemp = m_haxAnagrams[iI].ToCharArray();
-                Array.Copy(strSrcTemp, 0, cSource, strptr, strSrcTemp.Length);
+                Array.Copy(strSrcTemp, 0, cSource, iCopyPos, strSrcTemp.Length);
 
 		        // Move the pointer on.
-		        strptr += strSrcTemp.Length;
+		        iCopyPos += strSrcTemp.Length;
 	        }
 
 	        List<int> hIndexList= new (64);

@@ -636,12 +636,12 @@ namespace BrainTrainer
             // Calculate effective size
             int iEffectiveSizeX = m_iSizeX - hOptions.CardImageMargin*2;
 
-            int iFontSizei;
-            for (iFontSizei=iFontSize; ; --iFontSizei)
+            int iTrySize;
+            for (iTrySize=iFontSize; ; --iTrySize)
             {
                 // Test the size of the text at this size
                 Size hTextSize = Interface_Element_Text.MeasureSpace(
-                    hString, hOptions.CardFontName, iFontSizei, hGraphics);
+                    hString, hOptions.CardFontName, iTrySize, hGraphics);
 
                 // Check if it fits
                 if (hTextSize.Width <= iEffectiveSizeX)
@@ -649,7 +649,7 @@ namespace BrainTrainer
                     break;
                 }
             }
-            return iFontSizei;
+            return iTrySize;
         }
 
         // Set text position

@@ -134,11 +134,11 @@ namespace BrainTrainer
         #region eval
         protected PointF Eval()
         {
-            float fMMRY = (float)Math.Cos(m_fTheta);
-            float fMKRY = (float)Math.Sin(m_fTheta);
+            float fCosTheta = (float)Math.Cos(m_fTheta);
+            float fSinTheta = (float)Math.Sin(m_fTheta);
 
-            float fEndConstX = (float)(m_fXMul * fMMRY);
-            float fEndConstY = (float)(m_fYMul * fMKRY);
+            float fEndConstX = (float)(m_fXMul * fCosTheta);
+            float fEndConstY = (float)(m_fYMul * fSinTheta);
 
             PointF hPoint = new PointF(
                 (float)(
