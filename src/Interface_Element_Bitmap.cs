@@ -51,7 +51,7 @@ namespace BrainTrainer
             setData.m_iSizeX = this.m_iSizeX;
             setData.m_iSizeY = this.m_iSizeY;
 
-            hFormatter.Serialize((System.IO.Stream)hStream, (object)setData);
+            hFormatter.Serialize(hStream, setData);
             Tiger_Handle_Saver hSaver = Tiger_Handle_Saver.Instance;
             hSaver.SaveSerializableHandle((System.Runtime.Serialization.ISerializable)m_hBitmap, hStream, hWriter, hFormatter);
 

@@ -65,7 +65,7 @@ namespace BrainTrainer
             setData.m_uAlign = this.m_uAlign;
             setData.m_xColour = this.m_xColour;
 
-            hFormatter.Serialize((System.IO.Stream)hStream, (object)setData);
+            hFormatter.Serialize(hStream, setData);
 
             const Int32 iEndTag = 684881226;
             hWriter.Write(iEndTag);

@@ -213,8 +213,8 @@ namespace BrainTrainer
 			m_hBackground2 = Tiger_Graphics.GetBitmap(TIGER_IMAGE_TYPE.TIGER_IMAGE_GENERIC_BACKGROUND_02);
 			m_hGoodCow = Tiger_Graphics.GetBitmap(TIGER_IMAGE_TYPE.TIGER_IMAGE_COW);
 			m_hBadCow = Tiger_Graphics.GetBitmap(TIGER_IMAGE_TYPE.TIGER_IMAGE_COW_02);
-			m_hGoodCowReverse = new Bitmap((Image)Tiger_Graphics.GetBitmap(TIGER_IMAGE_TYPE.TIGER_IMAGE_COW));
-			m_hBadCowReverse = new Bitmap((Image)Tiger_Graphics.GetBitmap(TIGER_IMAGE_TYPE.TIGER_IMAGE_COW_02));
+			m_hGoodCowReverse = new Bitmap(Tiger_Graphics.GetBitmap(TIGER_IMAGE_TYPE.TIGER_IMAGE_COW));
+			m_hBadCowReverse = new Bitmap(Tiger_Graphics.GetBitmap(TIGER_IMAGE_TYPE.TIGER_IMAGE_COW_02));
 			m_hCursor = Tiger_Graphics.GetBitmap(TIGER_IMAGE_TYPE.TIGER_IMAGE_TARGET);
 			m_hGoodCowReverse.RotateFlip(RotateFlipType.RotateNoneFlipX);
 			m_hBadCowReverse.RotateFlip(RotateFlipType.RotateNoneFlipX);

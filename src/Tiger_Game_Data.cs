@@ -39,7 +39,7 @@ namespace BrainTrainer
         public virtual bool SaveToStream(Stream hStream, BinaryWriter hWriter, IFormatter hFormatter)
         {
             const int iTag = 0;
-            hWriter.Write((int)iTag);
+            hWriter.Write(iTag);
             
             // Save data
             SaveData_V0 hData = new SaveData_V0();
@@ -50,7 +50,7 @@ namespace BrainTrainer
             hFormatter.Serialize(hStream, hData);
             
             const int iEndTag = 1467328634;
-            hWriter.Write((int)iEndTag);
+            hWriter.Write(iEndTag);
             return true;
         }
         
@@ -216,7 +216,7 @@ namespace BrainTrainer
             bool bSaved = base.SaveToStream(hStream, hWriter, hFormatter);
             
             const int iTag = 0;
-            hWriter.Write((int)iTag);
+            hWriter.Write(iTag);
             
             // Save data
             SaveData_V0 hData = new SaveData_V0();
@@ -227,7 +227,7 @@ namespace BrainTrainer
             hFormatter.Serialize(hStream, hData);
             
             const int iEndTag = 1766222521;
-            hWriter.Write((int)iEndTag);
+            hWriter.Write(iEndTag);
             
             return bSaved;
         }
@@ -301,7 +301,7 @@ namespace BrainTrainer
             bool bSaved = base.SaveToStream(hStream, hWriter, hFormatter);
             
             const int iTag = 0;
-            hWriter.Write((int)iTag);
+            hWriter.Write(iTag);
             
             // Save data
             SaveData_V0 hData = new SaveData_V0();
@@ -312,7 +312,7 @@ namespace BrainTrainer
             hFormatter.Serialize(hStream, hData);
             
             const int iEndTag = 1441670139;
-            hWriter.Write((int)iEndTag);
+            hWriter.Write(iEndTag);
             return bSaved;
         }
         
@@ -418,7 +418,7 @@ namespace BrainTrainer
             bool bSaved = base.SaveToStream(hStream, hWriter, hFormatter);
             
             const int iTag = 0;
-            hWriter.Write((int)iTag);
+            hWriter.Write(iTag);
             
             // Save data
             SaveData_V0 hData = new SaveData_V0();
@@ -428,7 +428,7 @@ namespace BrainTrainer
             hFormatter.Serialize(hStream, hData);
             
             const int iEndTag = 1382335951;
-            hWriter.Write((int)iEndTag);
+            hWriter.Write(iEndTag);
             return bSaved;
         }
         
@@ -520,7 +520,7 @@ namespace BrainTrainer
             bool bSaved = base.SaveToStream(hStream, hWriter, hFormatter);
             
             const int iTag = 0;
-            hWriter.Write((int)iTag);
+            hWriter.Write(iTag);
             
             // Save data
             SaveData_V0 hData = new SaveData_V0();
@@ -531,7 +531,7 @@ namespace BrainTrainer
             hFormatter.Serialize(hStream, hData);
             
             const int iEndTag = 169192816;
-            hWriter.Write((int)iEndTag);
+            hWriter.Write(iEndTag);
             return bSaved;
         }
         
@@ -741,7 +741,7 @@ namespace BrainTrainer
             bool bSaved = base.SaveToStream(hStream, hWriter, hFormatter);
             
             const int iTag = 0;
-            hWriter.Write((int)iTag);
+            hWriter.Write(iTag);
             
             // Save data
             SaveData_V0 hData = new SaveData_V0();
@@ -754,7 +754,7 @@ namespace BrainTrainer
             hFormatter.Serialize(hStream, hData);
             
             const int iEndTag = 314931707;
-            hWriter.Write((int)iEndTag);
+            hWriter.Write(iEndTag);
             return bSaved;
         }
         
@@ -849,7 +849,7 @@ namespace BrainTrainer
             bool bSaved = base.SaveToStream(hStream, hWriter, hFormatter);
             
             const int iTag = 0;
-            hWriter.Write((int)iTag);
+            hWriter.Write(iTag);
             
             // Save data
             SaveData_V0 hData = new SaveData_V0();
@@ -862,7 +862,7 @@ namespace BrainTrainer
             hFormatter.Serialize(hStream, hData);
             
             const int iEndTag = 2147155369;
-            hWriter.Write((int)iEndTag);
+            hWriter.Write(iEndTag);
             return bSaved;
         }
         

@@ -109,7 +109,7 @@ namespace BrainTrainer
                 hSave.m_iNumAnagrams = m_iNumAnagrams;
 
                 // Serialise everything else.
-                hFormatter.Serialize(hStream, (object)hSave);
+                hFormatter.Serialize(hStream, hSave);
             }
 
             // End of block marker.

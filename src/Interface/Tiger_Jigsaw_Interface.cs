@@ -279,7 +279,7 @@ namespace BrainTrainer
             bool bSuccess = base.SaveToStream(hStream, hWriter, hFormatter);
 
             int iCurrentVersion = 0;
-            hWriter.Write((int)iCurrentVersion);
+            hWriter.Write(iCurrentVersion);
 
             SaveData_V0 xData = new SaveData_V0();
             xData.m_bContinueExists = (m_hContinue != null);

@@ -130,7 +130,7 @@ namespace BrainTrainer
 
 			// Mark post of state - for error checking
 			const int MARK = 0x040ea0e6; // 67831910
-			hWriter.Write((int)MARK);
+			hWriter.Write(MARK);
 
 			return(bRet);
 		}

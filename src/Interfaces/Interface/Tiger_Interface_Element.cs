@@ -244,7 +244,7 @@ namespace BrainTrainer
             hSave.m_xBounds = m_xBounds;
 
             // Serialise down everything else.
-            hFormatter.Serialize(hStream, (object)hSave);
+            hFormatter.Serialize(hStream, hSave);
 
 	        // Save down the text element.
 	        if (m_hText != null)

@@ -629,7 +629,7 @@ namespace BrainTrainer
 
                     // Update the timer.
 
-                    m_hInfoList.SetTextForElement(string.Format("{0:D2}:{1:D2}:{2:D2}", ((iNewTime / 3600) % 99), ((iNewTime / 60) % 60), (iNewTime % 60)), (int)m_iTimeRef);
+                    m_hInfoList.SetTextForElement(string.Format("{0:D2}:{1:D2}:{2:D2}", ((iNewTime / 3600) % 99), ((iNewTime / 60) % 60), (iNewTime % 60)), m_iTimeRef);
 
                     // Make sure the area is invalidated.
 
@@ -661,8 +661,8 @@ namespace BrainTrainer
                     m_iTimer = 0;
 
                     String ElapsedTime = string.Format("{0:D2}:{1:D2}:{2:D2}", 0, 0, 0);
-                    m_hInfoList.SetTextForElement(ElapsedTime, (int)m_iTimeRef);
-                    m_hInfoList.SetTextForElement(string.Format("{0}", m_hGame.Sum), (int)m_iTargetRef);
+                    m_hInfoList.SetTextForElement(ElapsedTime, m_iTimeRef);
+                    m_hInfoList.SetTextForElement(string.Format("{0}", m_hGame.Sum), m_iTargetRef);
 
                     // Make sure the area is invalidated.
 
@@ -983,7 +983,7 @@ namespace BrainTrainer
 
                 // Change to the failure state and reset the timer.
 
-                m_hStatusDisplay.SetTextForElement(Tiger_Text_System.GetText(TIGER_TEXT_TYPE.GTEXT_FAILURE), (int)m_iStatusRef);
+                m_hStatusDisplay.SetTextForElement(Tiger_Text_System.GetText(TIGER_TEXT_TYPE.GTEXT_FAILURE), m_iStatusRef);
 
                 m_iFailedTimer = 0;
                 m_hScore.Errors = Tiger_Score_Record.c_iGaveUp;

@@ -215,7 +215,7 @@ namespace BrainTrainer
 				rotateMatrix.RotateAt(m_hafRotations[iCtr], m_haxPositions[iCtr]) ;
 
 				hArgs.Graphics.Transform = rotateMatrix ;
-				hArgs.Graphics.DrawImage(m_haxBitmaps[iBitmapIndex], (float)((float)fPosX-(float)iSizeX), (float)((float)fPosY-(float)iSizeY), (float)(iSizeX*2.0f), (float)(iSizeY*2.0f)) ;
+				hArgs.Graphics.DrawImage(m_haxBitmaps[iBitmapIndex], fPosX-iSizeX, fPosY-iSizeY, iSizeX*2.0f, iSizeY*2.0f) ;
 				hArgs.Graphics.Transform = hMatrix ;
 			}
 

@@ -299,8 +299,8 @@ namespace BrainTrainer
         }
       }
 
-      m_heChooseEvent += new Tiger_Word_Search_Choose(((WordGridInterface)(object)hInterface).Choose);
-      m_heInvalidateEvent += new Tiger_Invalidate(((WordGridInterface)(object)hInterface).Invalidate);
+      m_heChooseEvent += new Tiger_Word_Search_Choose(((WordGridInterface)hInterface).Choose);
+      m_heInvalidateEvent += new Tiger_Invalidate(((WordGridInterface)hInterface).Invalidate);
 
       // Save data check
       iTemp = hReader.ReadInt32();
