@@ -100,65 +100,60 @@ namespace BrainTrainer
 
                         Tiger_Score hScore = hWorkout.GetScoreRecord(i).CalculateWeightedScore();
                         iTotal += hScore.m_iScore + hScore.m_iBonus;
-                        Color hCol1 = hOptions.BoardFontColour;
-                        m_hBreakdown.AddText(Tiger_Text_System.GetText(TIGER_TEXT_TYPE.TIGER_TEXT_GAME_TYPE_0 + (int)eCategory), 0, hOptions.InterfaceFontName, 8, m_iSummaryFontSize, hCol1, false);
-                        Color hCol2 = hOptions.BoardFontColour;
-                        m_hBreakdown.AddText(Tiger_Text_System.GetText(TIGER_TEXT_TYPE.TIGER_TEXT_GAME_NAME_0 + (int)eType), 1, hOptions.InterfaceFontName, 8, m_iSummaryFontSize, hCol2, false);
-                        Color hCol3 = hOptions.BoardFontColour;
-                        m_hBreakdown.AddText(string.Format("{0}", hScore.m_iBonus + hScore.m_iScore), 2, hOptions.InterfaceFontName, 8, m_iSummaryFontSize, hCol3, false);
+                        m_hBreakdown.AddText(Tiger_Text_System.GetText(TIGER_TEXT_TYPE.TIGER_TEXT_GAME_TYPE_0 + (int)eCategory), 0, hOptions.InterfaceFontName, 8, m_iSummaryFontSize, hOptions.BoardFontColour, false);
+                        m_hBreakdown.AddText(Tiger_Text_System.GetText(TIGER_TEXT_TYPE.TIGER_TEXT_GAME_NAME_0 + (int)eType), 1, hOptions.InterfaceFontName, 8, m_iSummaryFontSize, hOptions.BoardFontColour, false);
+                        m_hBreakdown.AddText(string.Format("{0}", hScore.m_iBonus + hScore.m_iScore), 2, hOptions.InterfaceFontName, 8, m_iSummaryFontSize, hOptions.BoardFontColour, false);
                         m_hBreakdown.AddText(Tiger_Text_System.GetText(eIndicatorText), 3, hOptions.InterfaceFontName, 8, m_iSummaryFontSize, hIndicatorCol, false);
                     }
 
                     iTotal /= hWorkout.NumStages;
 
                     int iAverageDelta = CalculateAverageDelta();
-                    int iIndicator2;
+                    int iAverageIndicator;
                     if (iAverageDelta < -10)
                     {
-                        iIndicator2 = -1;
+                        iAverageIndicator = -1;
                     }
                     else if (iAverageDelta > 10)
                     {
-                        iIndicator2 = 1;
+                        iAverageIndicator = 1;
                     }
                     else
                     {
-                        iIndicator2 = 0;
+                        iAverageIndicator = 0;
                     }
 
-                    TIGER_TEXT_TYPE eIndicatorText2;
-                    if (iIndicator2 == 0)
+                    TIGER_TEXT_TYPE eAverageIndicatorText;
+                    if (iAverageIndicator == 0)
                     {
-                        eIndicatorText2 = TIGER_TEXT_TYPE.TIGER_TEXT_WORKOUT_AVERAGE;
+                        eAverageIndicatorText = TIGER_TEXT_TYPE.TIGER_TEXT_WORKOUT_AVERAGE;
                     }
-                    else if (iIndicator2 < 0)
+                    else if (iAverageIndicator < 0)
                     {
-                        eIndicatorText2 = TIGER_TEXT_TYPE.TIGER_TEXT_WORKOUT_BAD;
+                        eAverageIndicatorText = TIGER_TEXT_TYPE.TIGER_TEXT_WORKOUT_BAD;
                     }
                     else
                     {
-                        eIndicatorText2 = TIGER_TEXT_TYPE.TIGER_TEXT_WORKOUT_GOOD;
+                        eAverageIndicatorText = TIGER_TEXT_TYPE.TIGER_TEXT_WORKOUT_GOOD;
                     }
 
-                    Color hIndicatorCol2;
-                    if (iIndicator2 == 0)
+                    Color hAverageIndicatorCol;
+                    if (iAverageIndicator == 0)
                     {
-                        hIndicatorCol2 = hOptions.WorkoutAverageText;
+                        hAverageIndicatorCol = hOptions.WorkoutAverageText;
                     }
-                    else if (iIndicator2 < 0)
+                    else if (iAverageIndicator < 0)
                     {
-                        hIndicatorCol2 = hOptions.WorkoutBadText;
+                        hAverageIndicatorCol = hOptions.WorkoutBadText;
                     }
                     else
                     {
-                        hIndicatorCol2 = hOptions.WorkoutGoodText;
+                        hAverageIndicatorCol = hOptions.WorkoutGoodText;
                     }
 
-                    Color hCol4 = hOptions.BoardFontColour;
-                    m_hBreakdown.AddText(Tiger_Text_System.GetText(TIGER_TEXT_TYPE.TIGER_TEXT_WORKOUT_TOTAL), 1, hOptions.InterfaceFontName, 8, m_iSummaryFontSize, hCol4, true);
-                    Color hCol5 = hOptions.BoardFontColour;
-                    m_hBreakdown.AddText(string.Format("{0}", iTotal), 2, hOptions.InterfaceFontName, 8, m_iSummaryFontSize, hCol5, true);
-                    m_hBreakdown.AddText(Tiger_Text_System.GetText(eIndicatorText2), 3, hOptions.InterfaceFontName, 8, m_iSummaryFontSize, hIndicatorCol2, true);
+                    m_hBreakdown.AddText(Tiger_Text_System.GetText(TIGER_TEXT_TYPE.TIGER_TEXT_WORKOUT_TOTAL), 1, hOptions.InterfaceFontName, 8, m_iSummaryFontSize, hOptions.BoardFontColour, true);
+                    m_hBreakdown.AddText(string.Format("{0}", iTotal), 2, hOptions.InterfaceFontName, 8, m_iSummaryFontSize, hOptions.BoardFontColour, true);
+                    m_hBreakdown.AddText(Tiger_Text_System.GetText(eAverageIndicatorText), 3, hOptions.InterfaceFontName, 8, m_iSummaryFontSize, hAverageIndicatorCol, true);
                 }
 
                 m_bWorkoutSet = true;
@@ -195,33 +190,26 @@ namespace BrainTrainer
             int iMargin = m_hBox.GetMargin();
             m_xIntRect = new Rectangle(m_xBoardRect.Left + iMargin, m_xBoardRect.Top + iMargin, m_xBoardRect.Width - iMargin * 2, m_xBoardRect.Height - iMargin * 2);
 
-            int y = m_xBoardRect.Width * 55 / 1000;
-            Size hSize = Interface_Element_Text.MeasureSpace(Tiger_Text_System.GetText(TIGER_TEXT_TYPE.TIGER_TEXT_WORKOUT_NAME), hOptions.InterfaceFontName, y, hGraphics);
-            Color hCol1 = hOptions.BoardFontColour;
-            m_hHeading = new Interface_Element_Text(Tiger_Text_System.GetText(TIGER_TEXT_TYPE.TIGER_TEXT_WORKOUT_SUMMARY_HEADING), hOptions.InterfaceFontName, hCol1, m_xBoardRect.Left + m_xBoardRect.Width / 2, m_xIntRect.Top + iVMarg, y, 16, true);
+            int iHeadingFontSize = m_xBoardRect.Width * 55 / 1000;
+            Size hSize = Interface_Element_Text.MeasureSpace(Tiger_Text_System.GetText(TIGER_TEXT_TYPE.TIGER_TEXT_WORKOUT_NAME), hOptions.InterfaceFontName, iHeadingFontSize, hGraphics);
+            m_hHeading = new Interface_Element_Text(Tiger_Text_System.GetText(TIGER_TEXT_TYPE.TIGER_TEXT_WORKOUT_SUMMARY_HEADING), hOptions.InterfaceFontName, hOptions.BoardFontColour, m_xBoardRect.Left + m_xBoardRect.Width / 2, m_xIntRect.Top + iVMarg, iHeadingFontSize, 16, true);
 
-            int iTop1 = m_xIntRect.Top + iVMarg * 2 + hSize.Height;
+            int iControlTop = m_xIntRect.Top + iVMarg * 2 + hSize.Height;
             int iBWidth = m_xBoardRect.Width * 60 / 1000;
-            Color hCol2 = hOptions.ButtonDefaultColour;
-            Color hCol3 = hOptions.ButtonSelectedColour;
-            Color hCol4 = hOptions.BoardFontColour;
-            Tiger_Button_Options hOKOptions = new Tiger_Button_Options(null, Tiger_Text_System.GetText(TIGER_TEXT_TYPE.TIGER_TEXT_OK), hOptions.ButtonFontName, hCol4, 8, iBWidth, 80, false, m_xBoardRect.Left + m_xBoardRect.Width / 2, m_xIntRect.Bottom - (iVMarg + iBWidth), iBWidth * 5 / 2, iBWidth, 1, 16, 0, TIGER_BUTTON_STYLE.TIGER_BUTTON_STYLE_POPUP, TIGER_BUTTON_STYLE.TIGER_BUTTON_STYLE_POPUP, TIGER_BUTTON_STYLE.TIGER_BUTTON_STYLE_POPUP, true, true, false, true, hCol2, hCol3);
+            Tiger_Button_Options hOKOptions = new Tiger_Button_Options(null, Tiger_Text_System.GetText(TIGER_TEXT_TYPE.TIGER_TEXT_OK), hOptions.ButtonFontName, hOptions.BoardFontColour, 8, iBWidth, 80, false, m_xBoardRect.Left + m_xBoardRect.Width / 2, m_xIntRect.Bottom - (iVMarg + iBWidth), iBWidth * 5 / 2, iBWidth, 1, 16, 0, TIGER_BUTTON_STYLE.TIGER_BUTTON_STYLE_POPUP, TIGER_BUTTON_STYLE.TIGER_BUTTON_STYLE_POPUP, TIGER_BUTTON_STYLE.TIGER_BUTTON_STYLE_POPUP, true, true, false, true, hOptions.ButtonDefaultColour, hOptions.ButtonSelectedColour);
             m_hOKButton = new Interface_Element_Button(hOKOptions, this);
 
-            int iHeight1 = hOKOptions.m_iPosY - iVMarg - iTop1;
+            int iControlHeight = hOKOptions.m_iPosY - iVMarg - iControlTop;
 
-            int iMargin2 = Interface_Element_Box.GetMargin(TIGER_SURROUND_STYLE.TIGER_SURROUND_STYLE_LOWERED);
-            Rectangle hElem1 = new Rectangle(m_xIntRect.Left + iMargin, iTop1 + iMargin, m_xIntRect.Width - iMargin * 2, iHeight1 - iMargin * 2);
-            Rectangle hElem2 = new Rectangle(hElem1.Left + iMargin2, hElem1.Top + iMargin2, hElem1.Width - iMargin2 * 2, hElem1.Height - iMargin2 * 2);
-            m_xBackgroundRect = hElem2;
-            Rectangle hElem3 = new Rectangle(m_xBackgroundRect.Left + iMargin, m_xBackgroundRect.Top + iMargin, m_xBackgroundRect.Width - iMargin * 2, m_xBackgroundRect.Height - iMargin * 2);
-            m_xInnerRect = hElem3;
-            Color hCol5 = hOptions.DataTransCol;
-            m_hControlBox = new Interface_Element_Box(hElem1.Left, hElem1.Top, hElem1.Width, hElem1.Height, TIGER_SURROUND_STYLE.TIGER_SURROUND_STYLE_LOWERED, hCol5);
+            int iLoweredMargin = Interface_Element_Box.GetMargin(TIGER_SURROUND_STYLE.TIGER_SURROUND_STYLE_LOWERED);
+            Rectangle xControlRect = new Rectangle(m_xIntRect.Left + iMargin, iControlTop + iMargin, m_xIntRect.Width - iMargin * 2, iControlHeight - iMargin * 2);
+            Rectangle xBackgroundRect = new Rectangle(xControlRect.Left + iLoweredMargin, xControlRect.Top + iLoweredMargin, xControlRect.Width - iLoweredMargin * 2, xControlRect.Height - iLoweredMargin * 2);
+            m_xBackgroundRect = xBackgroundRect;
+            Rectangle xInnerRect = new Rectangle(m_xBackgroundRect.Left + iMargin, m_xBackgroundRect.Top + iMargin, m_xBackgroundRect.Width - iMargin * 2, m_xBackgroundRect.Height - iMargin * 2);
+            m_xInnerRect = xInnerRect;
+            m_hControlBox = new Interface_Element_Box(xControlRect.Left, xControlRect.Top, xControlRect.Width, xControlRect.Height, TIGER_SURROUND_STYLE.TIGER_SURROUND_STYLE_LOWERED, hOptions.DataTransCol);
 
-            Color hCol6 = hOptions.GradientCol2;
-            Color hCol7 = hOptions.GradientCol1;
-            m_hBackground = Tiger_Graphics.MakeGradient(m_xIntRect.Width, m_xIntRect.Height + 1, hCol7, hCol6);
+            m_hBackground = Tiger_Graphics.MakeGradient(m_xIntRect.Width, m_xIntRect.Height + 1, hOptions.GradientCol1, hOptions.GradientCol2);
 
             // Summary
             int iAverageDelta = CalculateAverageDelta();
@@ -239,10 +227,10 @@ namespace BrainTrainer
                 iIndicator = 0;
             }
 
-            int iWidth1 = m_xInnerRect.Width * 20 / 1000 + iHMarg;
-            int iWidth2 = m_xInnerRect.Width * 75 / 100;
-            int iLeft2 = m_xInnerRect.Left + m_xInnerRect.Width * 30 / 200;
-            int iWidth3 = m_xInnerRect.Width * 70 / 100;
+            int iColumnMargin = m_xInnerRect.Width * 20 / 1000 + iHMarg;
+            int iSummaryFitSize = m_xInnerRect.Width * 75 / 100;
+            int iTableLeft = m_xInnerRect.Left + m_xInnerRect.Width * 30 / 200;
+            int iTableWidth = m_xInnerRect.Width * 70 / 100;
             TIGER_TEXT_TYPE eIndicatorText;
             if (iIndicator == -1)
             {
@@ -258,20 +246,18 @@ namespace BrainTrainer
             }
 
             string szText = string.Format(Tiger_Text_System.GetText(TIGER_TEXT_TYPE.TIGER_TEXT_WORKOUT_SUMMARY), Tiger_Text_System.GetText(eIndicatorText));            
-            m_iSummaryFontSize = Interface_Element_Text.GetFontSizeToFitBounds(szText, hOptions.InterfaceFontName, iWidth2, iWidth2, m_xBoardRect.Width * 50 / 1000, 8, false, hGraphics);
-            int iLeft3 = m_xInnerRect.Left + m_xInnerRect.Width / 2;
-            Size hSize1 = Interface_Element_Text.MeasureSpace(szText, hOptions.InterfaceFontName, m_iSummaryFontSize, hGraphics);
-            Color hSummaryCol = hOptions.BoardFontColour;
-            m_hSummary = new Interface_Element_Text(szText, hOptions.InterfaceFontName, hSummaryCol, iLeft3, m_xInnerRect.Top, m_iSummaryFontSize, 17, false);
+            m_iSummaryFontSize = Interface_Element_Text.GetFontSizeToFitBounds(szText, hOptions.InterfaceFontName, iSummaryFitSize, iSummaryFitSize, m_xBoardRect.Width * 50 / 1000, 8, false, hGraphics);
+            int iSummaryCenterX = m_xInnerRect.Left + m_xInnerRect.Width / 2;
+            Size hSummarySize = Interface_Element_Text.MeasureSpace(szText, hOptions.InterfaceFontName, m_iSummaryFontSize, hGraphics);
+            m_hSummary = new Interface_Element_Text(szText, hOptions.InterfaceFontName, hOptions.BoardFontColour, iSummaryCenterX, m_xInnerRect.Top, m_iSummaryFontSize, 17, false);
 
-            int iTop2 = m_xInnerRect.Top + (hSize1.Height + iMargin);
-            int iHeight4 = m_xInnerRect.Bottom - iMargin;
+            int iTableTop = m_xInnerRect.Top + (hSummarySize.Height + iMargin);
+            int iContentBottom = m_xInnerRect.Bottom - iMargin;
 
-            Rectangle hElem4 = new Rectangle(iLeft2, iTop2, iWidth3, iHeight4 - iTop2);
+            Rectangle xTableRect = new Rectangle(iTableLeft, iTableTop, iTableWidth, iContentBottom - iTableTop);
 
             // Breakdown
-            Color hCol = hOptions.Transparent;
-            m_hBreakdown = new Interface_Element_Table(hElem4.Left, hElem4.Top, hElem4.Width, hElem4.Height, 4, iWidth1, iVMarg / 3, TIGER_SURROUND_STYLE.TIGER_SURROUND_STYLE_LOWERED, 8, hCol);        
+            m_hBreakdown = new Interface_Element_Table(xTableRect.Left, xTableRect.Top, xTableRect.Width, xTableRect.Height, 4, iColumnMargin, iVMarg / 3, TIGER_SURROUND_STYLE.TIGER_SURROUND_STYLE_LOWERED, 8, hOptions.Transparent);        
             SetWorkout();
             m_hBreakdown.SizeElements(hGraphics);
 
@@ -301,75 +287,72 @@ namespace BrainTrainer
                 }
 
                 Size hTableSize = m_hBreakdown.GetSize();
-                int iTop3 = hTableSize.Height + hElem4.Top + iMargin;
-                int iPerStageWidth = m_xIntRect.Width - (iMargin * (iNumStages + 1) + iMargin2 * iNumStages * 2);
-                int iBitmapHeight = (iHeight4 - iTop3 - iMargin2 * 2) * 70 / 100;
-                int iMaxHeight2 = iBitmapHeight;
-                int iMaxWidth2 = iPerStageWidth / iNumStages * 70 / 100;
+                int iBitmapAreaTop = hTableSize.Height + xTableRect.Top + iMargin;
+                int iPerStageWidth = m_xIntRect.Width - (iMargin * (iNumStages + 1) + iLoweredMargin * iNumStages * 2);
+                int iHeightLimit = (iContentBottom - iBitmapAreaTop - iLoweredMargin * 2) * 70 / 100;
+                int iWidthLimit = iPerStageWidth / iNumStages * 70 / 100;
                 if (iMaxHeight > 40)
                 {
                     if (iMaxWidth > 40)
                     {
-                        if (iMaxHeight2 < iMaxHeight)
+                        if (iHeightLimit < iMaxHeight)
                         {
-                            iMaxWidth = iMaxHeight2 * iMaxWidth / iMaxHeight;
-                            iMaxHeight = iMaxHeight2;
+                            iMaxWidth = iHeightLimit * iMaxWidth / iMaxHeight;
+                            iMaxHeight = iHeightLimit;
                         }
 
-                        if (iMaxWidth2 < iMaxWidth)
+                        if (iWidthLimit < iMaxWidth)
                         {
-                            iMaxHeight = iMaxWidth2 * iMaxHeight / iMaxWidth;
-                            iMaxWidth = iMaxWidth2;
+                            iMaxHeight = iWidthLimit * iMaxHeight / iMaxWidth;
+                            iMaxWidth = iWidthLimit;
                         }
 
                         int iGap = (m_xIntRect.Width - iMaxWidth * iNumStages) / (iNumStages + 1);
-                        int iBitmapTop = iTop3 + (iHeight4 - iTop3 - iMaxHeight) / 2;
-                        int iLeft7 = iGap + m_xIntRect.Left;
+                        int iBitmapTop = iBitmapAreaTop + (iContentBottom - iBitmapAreaTop - iMaxHeight) / 2;
+                        int iBitmapLeft = iGap + m_xIntRect.Left;
                         int iBordSize = Interface_Element_Box.GetMargin(TIGER_SURROUND_STYLE.TIGER_SURROUND_STYLE_LOWERED);
-                        Bitmap hBitmap3 = Tiger_Graphics.GetBitmap(TIGER_IMAGE_TYPE.TIGER_IMAGE_ARROW_DOWN);
-                        Bitmap hBitmap4 = Tiger_Graphics.GetBitmap(TIGER_IMAGE_TYPE.TIGER_IMAGE_ARROW_NONE);
-                        Bitmap hBitmap5 = Tiger_Graphics.GetBitmap(TIGER_IMAGE_TYPE.TIGER_IMAGE_ARROW_UP);
+                        Bitmap hArrowDown = Tiger_Graphics.GetBitmap(TIGER_IMAGE_TYPE.TIGER_IMAGE_ARROW_DOWN);
+                        Bitmap hArrowNone = Tiger_Graphics.GetBitmap(TIGER_IMAGE_TYPE.TIGER_IMAGE_ARROW_NONE);
+                        Bitmap hArrowUp = Tiger_Graphics.GetBitmap(TIGER_IMAGE_TYPE.TIGER_IMAGE_ARROW_UP);
                         for (int i = 0; i < iNumStages; ++i)
                         {
                             int iStageDelta = CalculateDeltaForStage(i);
-                            int iIndicator2;
+                            int iStageIndicator;
                             if (iStageDelta < -6)
                             {
-                                iIndicator2 = -1;
+                                iStageIndicator = -1;
                             }
                             else if (iStageDelta > 6)
                             {
-                                iIndicator2 = 1;
+                                iStageIndicator = 1;
                             }
                             else
                             {
-                                iIndicator2 = 0;
+                                iStageIndicator = 0;
                             }
 
-                            Bitmap hBitmap2;
-                            if (iIndicator2 == 0)
+                            Bitmap hArrow;
+                            if (iStageIndicator == 0)
                             {
-                                hBitmap2 = hBitmap4;
+                                hArrow = hArrowNone;
                             }
-                            else if (iIndicator2 < 0)
+                            else if (iStageIndicator < 0)
                             {
-                                hBitmap2 = hBitmap3;
+                                hArrow = hArrowDown;
                             }
                             else
                             {
-                                hBitmap2 = hBitmap5;
+                                hArrow = hArrowUp;
                             }
 
-                            Bitmap hBitmap1 = hBitmap2;
-                            int iCenterX = iLeft7 + iMaxWidth / 2;
+                            int iCenterX = iBitmapLeft + iMaxWidth / 2;
                             int iCenterY = iBitmapTop + iMaxHeight / 2;
                             int iArrowL = iCenterX - iMaxWidth / 4;
                             int iArrowT = iCenterY - iMaxHeight / 4;
-                            m_haxBitmaps[i] = new Interface_Element_Bitmap(haxGameTypes[i], iLeft7, iBitmapTop, iMaxWidth, iMaxHeight, true);
-                            Color hCol8 = hOptions.Transparent;
-                            m_haxBitmapBorders[i] = new Interface_Element_Box(iLeft7 - iBordSize, iBitmapTop - iBordSize, iMaxWidth + iBordSize * 2, iMaxHeight + iBordSize * 2 - 1, TIGER_SURROUND_STYLE.TIGER_SURROUND_STYLE_LOWERED, hCol8);
-                            m_haxArrows[i] = new Interface_Element_Bitmap(hBitmap1, iArrowL, iArrowT, iMaxWidth/2, iMaxHeight/2, true);
-                            iLeft7 = iLeft7 + (iMaxWidth + iGap);
+                            m_haxBitmaps[i] = new Interface_Element_Bitmap(haxGameTypes[i], iBitmapLeft, iBitmapTop, iMaxWidth, iMaxHeight, true);
+                            m_haxBitmapBorders[i] = new Interface_Element_Box(iBitmapLeft - iBordSize, iBitmapTop - iBordSize, iMaxWidth + iBordSize * 2, iMaxHeight + iBordSize * 2 - 1, TIGER_SURROUND_STYLE.TIGER_SURROUND_STYLE_LOWERED, hOptions.Transparent);
+                            m_haxArrows[i] = new Interface_Element_Bitmap(hArrow, iArrowL, iArrowT, iMaxWidth/2, iMaxHeight/2, true);
+                            iBitmapLeft = iBitmapLeft + (iMaxWidth + iGap);
                         }
                     }
                 }
