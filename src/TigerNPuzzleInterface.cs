@@ -99,59 +99,59 @@ namespace BrainTrainer
                         hPieceGraphics.CompositingMode = System.Drawing.Drawing2D.CompositingMode.SourceOver;
 
                         int k, l;
-                        int a, bl, bu, cll, cul, csm;
+                        int iAlpha, iTopLeftAlpha, iBottomRightAlpha, iRed, iGreen, iShade;
                         Color hCol;
-                        int stdr = 2;
-                        const float b = 1.0f / 2.0f;
+                        int iBevelWidth = 2;
+                        const float fRampScale = 1.0f / 2.0f;
 
                         for (k = 0; k < iWidth; ++k)
                         {
-                            int du = iWidth - (k + 1);
+                            int iDistBottom = iWidth - (k + 1);
                             for (l = 0; l < iWidth; ++l)
                             {
-                                int dl = iWidth - (l + 1);
-                                int d = l < k ? l : k;
-                                int dw = dl < du ? dl : du;
+                                int iDistRight = iWidth - (l + 1);
+                                int iDistTopLeft = l < k ? l : k;
+                                int iDistBottomRight = iDistRight < iDistBottom ? iDistRight : iDistBottom;
 
-                                if (d >= stdr && dw >= stdr)
+                                if (iDistTopLeft >= iBevelWidth && iDistBottomRight >= iBevelWidth)
                                     continue;
 
-                                float fr = d * b;
-                                float fb = dw * b;
+                                float fTopLeftRamp = iDistTopLeft * fRampScale;
+                                float fBottomRightRamp = iDistBottomRight * fRampScale;
 
-                                if (fb >= 1.0f)
+                                if (fBottomRightRamp >= 1.0f)
                                 {
-                                    fr = fr * fr * fr * ( 10 + fr * ( -15 + fr * 6 ));
+                                    fTopLeftRamp = fTopLeftRamp * fTopLeftRamp * fTopLeftRamp * ( 10 + fTopLeftRamp * ( -15 + fTopLeftRamp * 6 ));
 
-                                    a = (int)( (1.0f - fr) * 256.0f );
-                                    csm = 255;
+                                    iAlpha = (int)( (1.0f - fTopLeftRamp) * 256.0f );
+                                    iShade = 255;
                                 }
-                                else if (fr >= 1.0f)
+                                else if (fTopLeftRamp >= 1.0f)
                                 {
-                                    fb = fb * fb * fb * (10 + fb * (-15 + fb * 6));
+                                    fBottomRightRamp = fBottomRightRamp * fBottomRightRamp * fBottomRightRamp * (10 + fBottomRightRamp * (-15 + fBottomRightRamp * 6));
 
-                                    a = (int)( ( 1.0f - fb ) * 256.0f );
-                                    csm = 0;
+                                    iAlpha = (int)( ( 1.0f - fBottomRightRamp ) * 256.0f );
+                                    iShade = 0;
                                 }
                                 else
                                 {
-                                    fr = fr * fr * fr * (10 + fr * (-15 + fr * 6));
-                                    fb = fb * fb * fb * (10 + fb * (-15 + fb * 6));
+                                    fTopLeftRamp = fTopLeftRamp * fTopLeftRamp * fTopLeftRamp * (10 + fTopLeftRamp * (-15 + fTopLeftRamp * 6));
+                                    fBottomRightRamp = fBottomRightRamp * fBottomRightRamp * fBottomRightRamp * (10 + fBottomRightRamp * (-15 + fBottomRightRamp * 6));
 
-                                    bl = (int)( ( 1.0f - fr ) * 256.0f );
-                                    bu = (int)( ( 1.0f - fb ) * 256.0f );
-                                    a = ( bl < bu ? bu : bl );
+                                    iTopLeftAlpha = (int)( ( 1.0f - fTopLeftRamp ) * 256.0f );
+                                    iBottomRightAlpha = (int)( ( 1.0f - fBottomRightRamp ) * 256.0f );
+                                    iAlpha = ( iTopLeftAlpha < iBottomRightAlpha ? iBottomRightAlpha : iTopLeftAlpha );
 
-                                    csm = ( bl - bu + 256 ) / 2;
-                                    if (csm > 255)
-                                        csm = 255;
+                                    iShade = ( iTopLeftAlpha - iBottomRightAlpha + 256 ) / 2;
+                                    if (iShade > 255)
+                                        iShade = 255;
                                 }
 
                                 hCol = hBitmap.GetPixel(l, k);
-                                cll = ( csm * a >> 8) + ( hCol.R * ( 256 - a ) >> 8 );
-                                cul = ( csm * a >> 8) + ( hCol.G * ( 256 - a ) >> 8 );
-                                csm = ( csm * a >> 8) + ( hCol.B * ( 256 - a ) >> 8 );
-                                hCol = Color.FromArgb( 255, cll, cul, csm );
+                                iRed = ( iShade * iAlpha >> 8) + ( hCol.R * ( 256 - iAlpha ) >> 8 );
+                                iGreen = ( iShade * iAlpha >> 8) + ( hCol.G * ( 256 - iAlpha ) >> 8 );
+                                iShade = ( iShade * iAlpha >> 8) + ( hCol.B * ( 256 - iAlpha ) >> 8 );
+                                hCol = Color.FromArgb( 255, iRed, iGreen, iShade );
                                 hBitmap.SetPixel(l, k, hCol);
                             }
                         }
