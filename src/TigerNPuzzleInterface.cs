@@ -93,7 +93,7 @@ namespace BrainTrainer
                         ahImages[i1] = hBitmap;
 
                         Rectangle hSource = new Rectangle(j * iWidth, i * iWidth, iWidth, iWidth);
-                        Graphics hPieceGraphics = Graphics.FromImage( (Image)hBitmap );
+                        Graphics hPieceGraphics = Graphics.FromImage( hBitmap );
                         Rectangle hDestination = new Rectangle(0, 0, iWidth, iWidth);
                         hPieceGraphics.DrawImage(hImage, hDestination, hSource, GraphicsUnit.Pixel);
                         hPieceGraphics.CompositingMode = System.Drawing.Drawing2D.CompositingMode.SourceOver;
@@ -409,7 +409,7 @@ namespace BrainTrainer
             bool bSuccess = base.SaveToStream(hStream, hWriter, hFormatter);
 
             int iCurrentVersion = 1;
-            hWriter.Write((int)iCurrentVersion);
+            hWriter.Write(iCurrentVersion);
 
             SaveData_V1 xData = new SaveData_V1();
             xData.m_bContinueExists = (m_hContinue != null)?true:false;
