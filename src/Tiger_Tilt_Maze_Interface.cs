@@ -46,89 +46,59 @@ namespace BrainTrainer
             m_eState = TILT_MAZE_STATE.TMS_NONE;
             m_bValidated = false;
             int stageSize = gameOptions.TiltMaze.GetStageSize(gameOptions.Stage - 1);
-            int num = stageSize;
             m_hScore.Pieces = stageSize;
-            int minMargin1 = layoutOptions.MinMargin;
-            int minMargin2 = layoutOptions.MinMargin;
-            int width1 = hDisplay.ClientRect.Width - minMargin1 * 2;
-            int height1 = hDisplay.ClientRect.Height - minMargin2 * 2;
-            int width2 = width1 >= height1 ? height1 : width1;
-            m_xBoardRect = new Rectangle(hDisplay.ClientRect.Left + minMargin1, hDisplay.ClientRect.Top + minMargin2, width1, height1);
-            m_xPuzzleRect = new Rectangle(m_xBoardRect.X, m_xBoardRect.Y, width2, width2);
-            Color boardColour1 = layoutOptions.BoardColour;
-            m_hPlayArea = new Interface_Element_Box(m_xPuzzleRect.Left, m_xPuzzleRect.Top, m_xPuzzleRect.Width, m_xPuzzleRect.Height, TIGER_SURROUND_STYLE.TIGER_SURROUND_STYLE_INNERBEVEL, boardColour1);
+            int minMargin = layoutOptions.MinMargin;
+            int boardWidth = hDisplay.ClientRect.Width - minMargin * 2;
+            int boardHeight = hDisplay.ClientRect.Height - minMargin * 2;
+            int puzzleSize = boardWidth >= boardHeight ? boardHeight : boardWidth;
+            m_xBoardRect = new Rectangle(hDisplay.ClientRect.Left + minMargin, hDisplay.ClientRect.Top + minMargin, boardWidth, boardHeight);
+            m_xPuzzleRect = new Rectangle(m_xBoardRect.X, m_xBoardRect.Y, puzzleSize, puzzleSize);
+            m_hPlayArea = new Interface_Element_Box(m_xPuzzleRect.Left, m_xPuzzleRect.Top, m_xPuzzleRect.Width, m_xPuzzleRect.Height, TIGER_SURROUND_STYLE.TIGER_SURROUND_STYLE_INNERBEVEL, layoutOptions.BoardColour);
             int percent = 75;
             int margin = m_hPlayArea.GetMargin();
-            int num1 = (m_xPuzzleRect.Width - margin * 2) * (m_xPuzzleRect.Height - margin * 2) * percent / 100;
-            int num2 = num1 / (stageSize * num);
-            int num3 = (int)Math.Sqrt((double)num2);
-            m_iCellSizeX = num3;
-            m_iCellSizeY = num3;
+            int playArea = (m_xPuzzleRect.Width - margin * 2) * (m_xPuzzleRect.Height - margin * 2) * percent / 100;
+            int cellArea = playArea / (stageSize * stageSize);
+            int cellSize = (int)Math.Sqrt(cellArea);
+            m_iCellSizeX = cellSize;
+            m_iCellSizeY = cellSize;
             m_iSizeX = stageSize;
-            m_iSizeY = num;
+            m_iSizeY = stageSize;
             int iWidth = m_iCellSizeX * stageSize + 2;
-            int iHeight = m_iCellSizeY * num + 2;
+            int iHeight = m_iCellSizeY * stageSize + 2;
             int x = m_xPuzzleRect.Left + m_xPuzzleRect.Width / 2 - iWidth / 2;
             int y = m_xPuzzleRect.Top + m_xPuzzleRect.Height / 2 - iHeight / 2;
             m_xMazeRect = new Rectangle(x, y, iWidth - 1, iHeight - 1);
             this.CreateTiltMazeBitmap();
             m_hBallImage = Tiger_Graphics.GetBitmap(TIGER_IMAGE_TYPE.TIGER_IMAGE_TYPE_TILT_MAZE_BALL);
-            int cellSize1 = m_iCellSizeX;
-            int iCellSizeY = m_iCellSizeY;
-            int num4 = cellSize1 < iCellSizeY ? cellSize1 : iCellSizeY;
-            this.m_iBallSize = num4 * 50 / 100;
+            int smallerCellSize = m_iCellSizeX < m_iCellSizeY ? m_iCellSizeX : m_iCellSizeY;
+            this.m_iBallSize = smallerCellSize * 50 / 100;
             this.SetBallPos();
-            int width3 = m_xBoardRect.Width * 50 / 1000;
-            Size size1 = m_xBoardRect.Size;
-            Size size2 = m_xBoardRect.Size;
-            Size size3 = m_xPuzzleRect.Size;
-            Rectangle rectangle1 = new Rectangle(m_xPuzzleRect.Right + minMargin1, m_xPuzzleRect.Top, size2.Width - (size3.Width + minMargin1), size1.Height);
-            Color boardColour2 = layoutOptions.BoardColour;
-            Size size4 = rectangle1.Size;
-            Size size5 = rectangle1.Size;
-            m_hInfoList = new Interface_Element_Dynamic_Text(rectangle1.X, rectangle1.Y, size5.Width, size4.Height, layoutOptions.MinMargin / 3, TIGER_SURROUND_STYLE.TIGER_SURROUND_STYLE_INNERBEVEL, boardColour2, 1U);
-            Color boardFontColour1 = layoutOptions.BoardFontColour;
-            m_hInfoList.AddText(Tiger_Text_System.GetText(TIGER_TEXT_TYPE.TIGER_TEXT_TYPE_TIME), layoutOptions.InterfaceFontName, boardFontColour1, width3, 60, 18U, 0);
-            Color boardFontColour2 = layoutOptions.BoardFontColour;
-            m_iTimeRef = m_hInfoList.AddText("00:00:00", layoutOptions.InterfaceFontName, boardFontColour2, width3, 60, 18U, 1);
-            Color borderColour = layoutOptions.BorderColour;
-            m_hInfoList.AddSectionBoundary(layoutOptions.BorderThickness, borderColour);
-            Color boardFontColour3 = layoutOptions.BoardFontColour;
-            m_hInfoList.AddText(Tiger_Text_System.GetText(TIGER_TEXT_TYPE.TIGER_TEXT_TYPE_RESTARTS), layoutOptions.InterfaceFontName, boardFontColour3, width3, 60, 18U, 0);
-            Color boardFontColour4 = layoutOptions.BoardFontColour;
-            m_iRestartRef = m_hInfoList.AddText("0", layoutOptions.InterfaceFontName, boardFontColour4, width3, 60, 18U, 1);
+            int infoFontSize = m_xBoardRect.Width * 50 / 1000;
+            Rectangle infoRect = new Rectangle(m_xPuzzleRect.Right + minMargin, m_xPuzzleRect.Top, m_xBoardRect.Width - (m_xPuzzleRect.Width + minMargin), m_xBoardRect.Height);
+            m_hInfoList = new Interface_Element_Dynamic_Text(infoRect.X, infoRect.Y, infoRect.Width, infoRect.Height, layoutOptions.MinMargin / 3, TIGER_SURROUND_STYLE.TIGER_SURROUND_STYLE_INNERBEVEL, layoutOptions.BoardColour, 1U);
+            m_hInfoList.AddText(Tiger_Text_System.GetText(TIGER_TEXT_TYPE.TIGER_TEXT_TYPE_TIME), layoutOptions.InterfaceFontName, layoutOptions.BoardFontColour, infoFontSize, 60, 18U, 0);
+            m_iTimeRef = m_hInfoList.AddText("00:00:00", layoutOptions.InterfaceFontName, layoutOptions.BoardFontColour, infoFontSize, 60, 18U, 1);
+            m_hInfoList.AddSectionBoundary(layoutOptions.BorderThickness, layoutOptions.BorderColour);
+            m_hInfoList.AddText(Tiger_Text_System.GetText(TIGER_TEXT_TYPE.TIGER_TEXT_TYPE_RESTARTS), layoutOptions.InterfaceFontName, layoutOptions.BoardFontColour, infoFontSize, 60, 18U, 0);
+            m_iRestartRef = m_hInfoList.AddText("0", layoutOptions.InterfaceFontName, layoutOptions.BoardFontColour, infoFontSize, 60, 18U, 1);
             m_hInfoList.SizeElements(hGraphics);
-            Rectangle rectangle2 = rectangle1;
-            Rectangle rectangle3 = m_hInfoList.Bounds;
-            Rectangle bounds = rectangle3;
-            Rectangle rectangle4 = new Rectangle(rectangle2.Left, rectangle2.Top, rectangle2.Width, bounds.Height);
-            Rectangle rectangle5 = new Rectangle(rectangle2.Left, rectangle4.Bottom + minMargin2, rectangle2.Width, m_xBoardRect.Height - (rectangle4.Height + minMargin2));
-            Color boardColour3 = layoutOptions.BoardColour;
-            m_hHelpList = new Interface_Element_Dynamic_Text(rectangle5.X, rectangle5.Y, rectangle5.Width, rectangle5.Height, layoutOptions.MinMargin / 3, TIGER_SURROUND_STYLE.TIGER_SURROUND_STYLE_INNERBEVEL, boardColour3, 1U);
-            Color boardFontColour5 = layoutOptions.BoardFontColour;
-            m_hHelpList.AddText(Tiger_Text_System.GetText(TIGER_TEXT_TYPE.TIGER_TEXT_TYPE_USE_ARROW_KEYS_TO_TILT_THE_MAZE_TROUGH), layoutOptions.InterfaceFontName, boardFontColour5, width3, 80, 18U, 0);
-            Color boardFontColour6 = layoutOptions.BoardFontColour;
-            m_hHelpList.AddText(Tiger_Text_System.GetText(TIGER_TEXT_TYPE.TIGER_TEXT_TYPE_BETWEEN_SAME_COLOURED_NODES_TO_COMPLETE_THE_PUZZLE), layoutOptions.InterfaceFontName, boardFontColour6, width3, 80, 10U, 1);
+            Rectangle infoListRect = new Rectangle(infoRect.Left, infoRect.Top, infoRect.Width, m_hInfoList.Bounds.Height);
+            Rectangle helpRect = new Rectangle(infoRect.Left, infoListRect.Bottom + minMargin, infoRect.Width, m_xBoardRect.Height - (infoListRect.Height + minMargin));
+            m_hHelpList = new Interface_Element_Dynamic_Text(helpRect.X, helpRect.Y, helpRect.Width, helpRect.Height, layoutOptions.MinMargin / 3, TIGER_SURROUND_STYLE.TIGER_SURROUND_STYLE_INNERBEVEL, layoutOptions.BoardColour, 1U);
+            m_hHelpList.AddText(Tiger_Text_System.GetText(TIGER_TEXT_TYPE.TIGER_TEXT_TYPE_USE_ARROW_KEYS_TO_TILT_THE_MAZE_TROUGH), layoutOptions.InterfaceFontName, layoutOptions.BoardFontColour, infoFontSize, 80, 18U, 0);
+            m_hHelpList.AddText(Tiger_Text_System.GetText(TIGER_TEXT_TYPE.TIGER_TEXT_TYPE_BETWEEN_SAME_COLOURED_NODES_TO_COMPLETE_THE_PUZZLE), layoutOptions.InterfaceFontName, layoutOptions.BoardFontColour, infoFontSize, 80, 10U, 1);
             m_hHelpList.SizeElements(hGraphics);
-            int height2 = 90;
-            int width4 = m_xBoardRect.Width * 100 / 1000;
-            int width5 = m_xBoardRect.Width * 20 / 1000;
-            Color boardColour4 = layoutOptions.BoardColour;
-            m_hStatusDisplay = new Interface_Element_Dynamic_Text(m_xPuzzleRect.Left + m_xPuzzleRect.Width / 5, m_xPuzzleRect.Top + m_xPuzzleRect.Height / 2, m_xPuzzleRect.Width * 3 / 5, m_xPuzzleRect.Height / 2, layoutOptions.MinMargin / 3, TIGER_SURROUND_STYLE.TIGER_SURROUND_STYLE_INNERBEVEL, boardColour4, 2U);
-            Color boardFontColour7 = layoutOptions.BoardFontColour;
-            m_hStatusDisplay.AddText(Tiger_Text_System.GetText(TIGER_TEXT_TYPE.TIGER_TEXT_TYPE_TIME_TAKEN), layoutOptions.InterfaceFontName, boardFontColour7, width4, height2, 16U, 0);
-            Color boardFontColour8 = layoutOptions.BoardFontColour;
-            m_hStatusDisplay.AddText(Tiger_Text_System.GetText(TIGER_TEXT_TYPE.TIGER_TEXT_TYPE_SECONDS), layoutOptions.InterfaceFontName, boardFontColour8, width5, height2, 18U, 1);
-            Color boardColour5 = layoutOptions.BoardColour;
-            m_hFailure = new Interface_Element_Dynamic_Text(m_xPuzzleRect.Left + m_xPuzzleRect.Width / 5, m_xPuzzleRect.Top + m_xPuzzleRect.Height / 2, m_xPuzzleRect.Width * 3 / 5, m_xPuzzleRect.Height / 2, layoutOptions.MinMargin / 3, TIGER_SURROUND_STYLE.TIGER_SURROUND_STYLE_INNERBEVEL, boardColour5, 2U);
-            Color boardFontColour9 = layoutOptions.BoardFontColour;
-            m_hFailure.AddText(Tiger_Text_System.GetText(TIGER_TEXT_TYPE.TIGER_TEXT_TYPE_TIME_RAN_OUT), layoutOptions.InterfaceFontName, boardFontColour9, width4, height2, 16U, 0);
-            Color boardFontColour10 = layoutOptions.BoardFontColour;
-            m_hFailure.AddText(Tiger_Text_System.GetText(TIGER_TEXT_TYPE.TIGER_TEXT_TYPE_SECONDS), layoutOptions.InterfaceFontName, boardFontColour10, width5, height2, 18U, 1);
-            Color transparent = layoutOptions.Transparent;
-            m_hPenaltyList = new Interface_Element_Dynamic_Text(m_xBoardRect.Left + margin, m_xBoardRect.Top + m_xBoardRect.Height / 2, m_xBoardRect.Width - margin * 2, m_xBoardRect.Height / 2, layoutOptions.MinMargin / 3, TIGER_SURROUND_STYLE.TIGER_SURROUND_STYLE_NONE, transparent, 2U);
-            Color boardFontColour11 = layoutOptions.BoardFontColour;
-            m_iPenaltyRef = m_hPenaltyList.AddText(string.Format(Tiger_Text_System.GetText(TIGER_TEXT_TYPE.TIGER_TEXT_TYPE_30_SECONDS_HAVE_BEEN_ADDED_TO_THE_TIMER), 30), layoutOptions.BoardFontName, boardFontColour11, width4, height2, 16U, 0);
+            int textWidthPercent = 90;
+            int messageFontSize = m_xBoardRect.Width * 100 / 1000;
+            int secondsFontSize = m_xBoardRect.Width * 20 / 1000;
+            m_hStatusDisplay = new Interface_Element_Dynamic_Text(m_xPuzzleRect.Left + m_xPuzzleRect.Width / 5, m_xPuzzleRect.Top + m_xPuzzleRect.Height / 2, m_xPuzzleRect.Width * 3 / 5, m_xPuzzleRect.Height / 2, layoutOptions.MinMargin / 3, TIGER_SURROUND_STYLE.TIGER_SURROUND_STYLE_INNERBEVEL, layoutOptions.BoardColour, 2U);
+            m_hStatusDisplay.AddText(Tiger_Text_System.GetText(TIGER_TEXT_TYPE.TIGER_TEXT_TYPE_TIME_TAKEN), layoutOptions.InterfaceFontName, layoutOptions.BoardFontColour, messageFontSize, textWidthPercent, 16U, 0);
+            m_hStatusDisplay.AddText(Tiger_Text_System.GetText(TIGER_TEXT_TYPE.TIGER_TEXT_TYPE_SECONDS), layoutOptions.InterfaceFontName, layoutOptions.BoardFontColour, secondsFontSize, textWidthPercent, 18U, 1);
+            m_hFailure = new Interface_Element_Dynamic_Text(m_xPuzzleRect.Left + m_xPuzzleRect.Width / 5, m_xPuzzleRect.Top + m_xPuzzleRect.Height / 2, m_xPuzzleRect.Width * 3 / 5, m_xPuzzleRect.Height / 2, layoutOptions.MinMargin / 3, TIGER_SURROUND_STYLE.TIGER_SURROUND_STYLE_INNERBEVEL, layoutOptions.BoardColour, 2U);
+            m_hFailure.AddText(Tiger_Text_System.GetText(TIGER_TEXT_TYPE.TIGER_TEXT_TYPE_TIME_RAN_OUT), layoutOptions.InterfaceFontName, layoutOptions.BoardFontColour, messageFontSize, textWidthPercent, 16U, 0);
+            m_hFailure.AddText(Tiger_Text_System.GetText(TIGER_TEXT_TYPE.TIGER_TEXT_TYPE_SECONDS), layoutOptions.InterfaceFontName, layoutOptions.BoardFontColour, secondsFontSize, textWidthPercent, 18U, 1);
+            m_hPenaltyList = new Interface_Element_Dynamic_Text(m_xBoardRect.Left + margin, m_xBoardRect.Top + m_xBoardRect.Height / 2, m_xBoardRect.Width - margin * 2, m_xBoardRect.Height / 2, layoutOptions.MinMargin / 3, TIGER_SURROUND_STYLE.TIGER_SURROUND_STYLE_NONE, layoutOptions.Transparent, 2U);
+            m_iPenaltyRef = m_hPenaltyList.AddText(string.Format(Tiger_Text_System.GetText(TIGER_TEXT_TYPE.TIGER_TEXT_TYPE_30_SECONDS_HAVE_BEEN_ADDED_TO_THE_TIMER), 30), layoutOptions.BoardFontName, layoutOptions.BoardFontColour, messageFontSize, textWidthPercent, 16U, 0);
             m_xIntRect = new Rectangle(m_xPuzzleRect.Left + margin, m_xPuzzleRect.Top + margin, m_xPuzzleRect.Width - margin * 2, m_xPuzzleRect.Height - margin * 2);
             m_bRestartButtonCreated = false;
             this.CreateButtons(hGraphics);
@@ -156,9 +126,8 @@ namespace BrainTrainer
            
             if (m_iPenaltyTimer > 0)
             {
-                int iPenaltyTimer = m_iPenaltyTimer;
-                Color color = Color.FromArgb(iPenaltyTimer * byte.MaxValue / 1000, 128, 0, 0);
-                m_hPenaltyList.SetColourForElement(color, m_iPenaltyRef);
+                Color penaltyColour = Color.FromArgb(m_iPenaltyTimer * byte.MaxValue / 1000, 128, 0, 0);
+                m_hPenaltyList.SetColourForElement(penaltyColour, m_iPenaltyRef);
                 m_hPenaltyList.Render(hArgs);
             }
             if (m_eState != TILT_MAZE_STATE.TMS_COMPLETE && m_eState != TILT_MAZE_STATE.TMS_FAILED_SEMI && m_eState != TILT_MAZE_STATE.TMS_FAILED)
@@ -166,23 +135,23 @@ namespace BrainTrainer
             Tiger_Layout_Options layoutOptions = Game_Data_System.GetLayoutOptions();
             if (layoutOptions == null)
                 throw new Tiger_Generic_Exception("Could not get layout options");
-            float num;
+            float fadeFraction;
             if (this.m_iFailedTimer <= 2000)
             {
-                num = (float)this.m_iFailedTimer / 2000f;
+                fadeFraction = this.m_iFailedTimer / 2000f;
             }
             else
             {
-                num = 1f;
+                fadeFraction = 1f;
             }
-            float number = (float)Math.Sqrt((double)num * (double)num * (3.0 - (double)num * 2.0));
-            if (number < 0f) number = 0f;
-            if (number > 1f) number = 1f;
-            int int32 = (int)((double)number * (double)byte.MaxValue + 0.5);
-            Color color1 = Color.FromArgb((int32 << 24) + (int)layoutOptions.SuccessBlend);
+            float easedFade = (float)Math.Sqrt((double)fadeFraction * fadeFraction * (3.0 - fadeFraction * 2.0));
+            if (easedFade < 0f) easedFade = 0f;
+            if (easedFade > 1f) easedFade = 1f;
+            int alpha = (int)((double)easedFade * byte.MaxValue + 0.5);
+            Color blendColour = Color.FromArgb((alpha << 24) + (int)layoutOptions.SuccessBlend);
             if (this.m_eState == TILT_MAZE_STATE.TMS_FAILED)
-                color1 = Color.FromArgb((int32 << 24) + (int)layoutOptions.FailureBlend);
-            hArgs.Graphics.FillRectangle(new SolidBrush(color1), m_xIntRect);
+                blendColour = Color.FromArgb((alpha << 24) + (int)layoutOptions.FailureBlend);
+            hArgs.Graphics.FillRectangle(new SolidBrush(blendColour), m_xIntRect);
             if (m_eState == TILT_MAZE_STATE.TMS_COMPLETE)
                 m_hStatusDisplay.Render(hArgs);
             else if (m_eState == TILT_MAZE_STATE.TMS_FAILED && m_hFailure != null)
@@ -214,34 +183,34 @@ namespace BrainTrainer
         {
             if (m_hGame.Finished || m_eState != TILT_MAZE_STATE.TMS_WAITING)
                 return false;
-            bool flag = false;
+            bool moved = false;
             switch (hArgs.KeyCode)
             {
                 case Keys.Left:
-                    flag = this.Move(TIGER_GRID_DIRECTION.TGD_LEFT);
+                    moved = this.Move(TIGER_GRID_DIRECTION.TGD_LEFT);
                     break;
                 case Keys.Up:
-                    flag = this.Move(TIGER_GRID_DIRECTION.TGD_UP);
+                    moved = this.Move(TIGER_GRID_DIRECTION.TGD_UP);
                     break;
                 case Keys.Right:
-                    flag = this.Move(TIGER_GRID_DIRECTION.TGD_RIGHT);
+                    moved = this.Move(TIGER_GRID_DIRECTION.TGD_RIGHT);
                     break;
                 case Keys.Down:
-                    flag = this.Move(TIGER_GRID_DIRECTION.TGD_DOWN);
+                    moved = this.Move(TIGER_GRID_DIRECTION.TGD_DOWN);
                     break;
                 default:
                     return false;
             }
-            if (flag)
+            if (moved)
             {
                 ++m_iNumMoves;
-                int num1 = m_iBallEndX - m_iBallStartX;
-                int num2 = m_iBallEndY - m_iBallStartY;
-                int num3 = num1 < 0 ? -num1 : num1;
-                int num4 = num2 < 0 ? -num2 : num2;
-                int num5 = num3 > num4 ? num3 : num4;
-                int num6 = num5 * 1000 / 1500;
-                int[] numArray = new int[6]
+                int travelX = m_iBallEndX - m_iBallStartX;
+                int travelY = m_iBallEndY - m_iBallStartY;
+                int absTravelX = travelX < 0 ? -travelX : travelX;
+                int absTravelY = travelY < 0 ? -travelY : travelY;
+                int largerTravel = absTravelX > absTravelY ? absTravelX : absTravelY;
+                int scaledDistance = largerTravel * 1000 / 1500;
+                int[] tiltDistances = new int[6]
                 {
           430,
           330,
@@ -250,7 +219,7 @@ namespace BrainTrainer
           100,
           80
                 };
-                TIGER_SOUND_TYPE[] tigerSoundTypeArray = new TIGER_SOUND_TYPE[6]
+                TIGER_SOUND_TYPE[] tiltSounds = new TIGER_SOUND_TYPE[6]
                 {
           TIGER_SOUND_TYPE.TIGER_SOUND_TYPE_TILT_MAZE_TILT_10,
           TIGER_SOUND_TYPE.TIGER_SOUND_TYPE_TILT_MAZE_TILT_9,
@@ -259,21 +228,20 @@ namespace BrainTrainer
           TIGER_SOUND_TYPE.TIGER_SOUND_TYPE_TILT_MAZE_TILT_6,
           TIGER_SOUND_TYPE.TIGER_SOUND_TYPE_TILT_MAZE_TILT_5
                 };
-                TIGER_SOUND_TYPE eType1 = TIGER_SOUND_TYPE.TIGER_SOUND_TYPE_NONE;
-                int num7 = 1000000;
-                for (int index = 0; index < numArray.Length; ++index)
+                TIGER_SOUND_TYPE closestSound = TIGER_SOUND_TYPE.TIGER_SOUND_TYPE_NONE;
+                int bestDifference = 1000000;
+                for (int index = 0; index < tiltDistances.Length; ++index)
                 {
-                    int num8 = numArray[index] - num6;
-                    int num9 = num8 < 0 ? -num8 : num8;
-                    if (num9 < num7)
+                    int difference = tiltDistances[index] - scaledDistance;
+                    int absDifference = difference < 0 ? -difference : difference;
+                    if (absDifference < bestDifference)
                     {
-                        num7 = num9;
-                        eType1 = tigerSoundTypeArray[index];
+                        bestDifference = absDifference;
+                        closestSound = tiltSounds[index];
                     }
                 }
-                Tiger_Sound_System.PlayOnce(eType1);
-                Rectangle bounds = m_hInfoList.Bounds;
-                OnInvalidateArea(bounds);
+                Tiger_Sound_System.PlayOnce(closestSound);
+                OnInvalidateArea(m_hInfoList.Bounds);
             }
             return true;
         }
@@ -287,8 +255,7 @@ namespace BrainTrainer
                 m_iPenaltyTimer -= iInterval;
                 if (m_iPenaltyTimer < 0)
                     m_iPenaltyTimer = 0;
-                Rectangle bounds = m_hPenaltyList.Bounds;
-                OnInvalidateArea(bounds);
+                OnInvalidateArea(m_hPenaltyList.Bounds);
             }
             if (m_eState == TILT_MAZE_STATE.TMS_COMPLETE || m_eState == TILT_MAZE_STATE.TMS_FAILED)
             {
@@ -310,22 +277,21 @@ namespace BrainTrainer
             {
                 if (m_eState == TILT_MAZE_STATE.TMS_ANIMATING)
                     this.UpdateBallPos(iInterval);
-                int num1 = m_iTimer / 1000;
+                int secondsBefore = m_iTimer / 1000;
                 m_iTimer += iInterval;
-                int num2 = m_iTimer / 1000;
-                if (num2 == num1)
+                int secondsAfter = m_iTimer / 1000;
+                if (secondsAfter == secondsBefore)
                     return;
-                m_hScore.TimeElapsed = m_hScore.TimeElapsed + (num2 - num1);
+                m_hScore.TimeElapsed = m_hScore.TimeElapsed + (secondsAfter - secondsBefore);
                 m_hInfoList.SetTextForElement(string.Format("{0:D2}:{1:D2}:{2:D2}", this.m_iTimer / 1000 / 3600 % 99, this.m_iTimer / 1000 / 60 % 60, this.m_iTimer / 1000 % 60), m_iTimeRef);
-                Rectangle bounds = m_hInfoList.Bounds;
-                OnInvalidateArea(bounds);
+                OnInvalidateArea(m_hInfoList.Bounds);
             }
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
         public override bool SaveToStream(Stream hStream, BinaryWriter hWriter, IFormatter hFormatter)
         {
-            bool flag = base.SaveToStream(hStream, hWriter, hFormatter);
+            bool success = base.SaveToStream(hStream, hWriter, hFormatter);
             hWriter.Write(0);
             SaveData_V0 saveDataV0 = new SaveData_V0();
             saveDataV0.m_bButtonBoxExists = m_hButtonBox != null;
@@ -360,20 +326,20 @@ namespace BrainTrainer
             Tiger_Handle_Saver.Instance.SaveSerializableHandle(m_hBallImage, hStream, hWriter, hFormatter);
             Tiger_Handle_Saver.Instance.SaveSerializableHandle(m_hMazeBitmap, hStream, hWriter, hFormatter);
             if (m_hButtonBox != null && !m_hButtonBox.SaveToStream(hStream, hWriter, hFormatter))
-                flag = false;
+                success = false;
             if (m_hGrid != null && !m_hGrid.SaveToStream(hStream, hWriter, hFormatter))
-                flag = false;
+                success = false;
             if (m_hPenaltyList != null && !m_hPenaltyList.SaveToStream(hStream, hWriter, hFormatter))
-                flag = false;
+                success = false;
             if (m_hRestart != null && !m_hRestart.SaveToStream(hStream, hWriter, hFormatter))
-                flag = false;
+                success = false;
             for (int index = 0; index < saveDataV0.m_iNumPieces; ++index)
             {
                 if (!m_haxPieces[index].SaveToStream(hStream, hWriter, hFormatter))
-                    flag = false;
+                    success = false;
             }
             hWriter.Write(688607624);
-            return flag;
+            return success;
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
@@ -384,7 +350,7 @@ namespace BrainTrainer
           BinaryReader hReader,
           IFormatter hFormatter)
         {
-            bool flag = base.LoadFromStream(hCurrentGame, hForm, hStream, hReader, hFormatter);
+            bool success = base.LoadFromStream(hCurrentGame, hForm, hStream, hReader, hFormatter);
             if (hReader.ReadInt32() == 0)
             {
                 SaveData_V0 saveDataV0 = (SaveData_V0)hFormatter.Deserialize(hStream);
@@ -422,25 +388,25 @@ namespace BrainTrainer
                 {
                     m_hButtonBox = new Interface_Element_Box();
                     if (!m_hButtonBox.LoadFromStream(this, hStream, hReader, hFormatter))
-                        flag = false;
+                        success = false;
                 }
                 if (saveDataV0.m_bGridExists)
                 {
                     m_hGrid = new Interface_Element_Capture_Grid();
                     if (!m_hGrid.LoadFromStream(this, hStream, hReader, hFormatter))
-                        flag = false;
+                        success = false;
                 }
                 if (saveDataV0.m_bPenaltyListExists)
                 {
                     m_hPenaltyList = new Interface_Element_Dynamic_Text();
                     if (!m_hPenaltyList.LoadFromStream(this, hStream, hReader, hFormatter))
-                        flag = false;
+                        success = false;
                 }
                 if (saveDataV0.m_bRestartExists)
                 {
                     m_hRestart = new Interface_Element_Button();
                     if (!m_hRestart.LoadFromStream(this, hStream, hReader, hFormatter))
-                        flag = false;
+                        success = false;
                 }
                 if (saveDataV0.m_iNumPieces > 0)
                 {
@@ -449,17 +415,17 @@ namespace BrainTrainer
                     {
                         m_haxPieces[index] = new Interface_Element_Moveable_Bitmap();
                         if (!m_haxPieces[index].LoadFromStream(this, hStream, hReader, hFormatter))
-                            flag = false;
+                            success = false;
                     }
                 }
             }
             else
-                flag = false;
+                success = false;
             m_hGame = (Tiger_Game_Tilt_Maze)hCurrentGame;
-            int int32 = hReader.ReadInt32();
-            if (int32 != 688607624)
-                flag = false;
-            return flag;
+            int endMarker = hReader.ReadInt32();
+            if (endMarker != 688607624)
+                success = false;
+            return success;
         }
 
         public override void OnInvalidateArea(Rectangle xArea)
@@ -480,9 +446,9 @@ namespace BrainTrainer
                     m_hScore.TimeElapsed = m_hScore.TimeElapsed + 30;
                     ++m_iRestarts;
                     m_iPenaltyTimer = 1000;
-                    int num = this.m_iTimer / 1000;
+                    int elapsedSeconds = this.m_iTimer / 1000;
                     m_hInfoList.SetTextForElement(string.Format("{0}", m_iRestarts), m_iRestartRef);
-                    m_hInfoList.SetTextForElement(string.Format("{0:D2}:{1:D2}:{2:D2}", num / 3600 % 99, num / 60 % 60, num % 60), m_iTimeRef);
+                    m_hInfoList.SetTextForElement(string.Format("{0:D2}:{1:D2}:{2:D2}", elapsedSeconds / 3600 % 99, elapsedSeconds / 60 % 60, elapsedSeconds % 60), m_iTimeRef);
                     m_eState = TILT_MAZE_STATE.TMS_WAITING;
                     m_hForm.Invalidate();
                     break;
@@ -547,24 +513,19 @@ namespace BrainTrainer
             Tiger_Layout_Options layoutOptions = Game_Data_System.GetLayoutOptions();
             if (layoutOptions == null)
                 throw new Tiger_Generic_Exception("Could not get layout options");
-            int minMargin = layoutOptions.MinMargin;
-            Rectangle bounds1 = m_hHelpList.Bounds;
-            int num1 = m_xBoardRect.Width * 50 / 1000;
+            Rectangle helpBounds = m_hHelpList.Bounds;
+            int buttonHeight = m_xBoardRect.Width * 50 / 1000;
             int margin = Interface_Element_Box.GetMargin(TIGER_SURROUND_STYLE.TIGER_SURROUND_STYLE_INNERBEVEL);
-            int num2 = num1 * 7 / 2 + margin * 2;
-            Rectangle rect = new Rectangle(bounds1.Left, bounds1.Bottom + minMargin, bounds1.Width, num2);
-            Color boardColour = layoutOptions.BoardColour;
-            m_hButtonBox = new Interface_Element_Box(rect.Left, rect.Top, rect.Width, rect.Height, TIGER_SURROUND_STYLE.TIGER_SURROUND_STYLE_INNERBEVEL, boardColour);
-            int width = rect.Width * 8 / 10;
-            int x = rect.Left + rect.Width / 2;
-            int y = rect.Top + margin + num1;
-            Color buttonSelectedColour = layoutOptions.ButtonSelectedColour;
-            Color buttonDefaultColour = layoutOptions.ButtonDefaultColour;
-            Color boardFontColour = layoutOptions.BoardFontColour;
-            Tiger_Button_Options hOpt = new Tiger_Button_Options(null, Tiger_Text_System.GetText(TIGER_TEXT_TYPE.TIGER_TEXT_TYPE_RESTART), layoutOptions.ButtonFontName, boardFontColour, 8, num1, 90, false, x, y, width, num1, 0, 18U, 0, TIGER_BUTTON_STYLE.TIGER_BUTTON_STYLE_OUTERBEVEL, TIGER_BUTTON_STYLE.TIGER_BUTTON_STYLE_OUTERBEVEL, TIGER_BUTTON_STYLE.TIGER_BUTTON_STYLE_OUTERBEVEL, true, true, false, true, buttonDefaultColour, buttonSelectedColour);
+            int buttonBoxHeight = buttonHeight * 7 / 2 + margin * 2;
+            Rectangle buttonBoxRect = new Rectangle(helpBounds.Left, helpBounds.Bottom + layoutOptions.MinMargin, helpBounds.Width, buttonBoxHeight);
+            m_hButtonBox = new Interface_Element_Box(buttonBoxRect.Left, buttonBoxRect.Top, buttonBoxRect.Width, buttonBoxRect.Height, TIGER_SURROUND_STYLE.TIGER_SURROUND_STYLE_INNERBEVEL, layoutOptions.BoardColour);
+            int buttonWidth = buttonBoxRect.Width * 8 / 10;
+            int x = buttonBoxRect.Left + buttonBoxRect.Width / 2;
+            int y = buttonBoxRect.Top + margin + buttonHeight;
+            Tiger_Button_Options hOpt = new Tiger_Button_Options(null, Tiger_Text_System.GetText(TIGER_TEXT_TYPE.TIGER_TEXT_TYPE_RESTART), layoutOptions.ButtonFontName, layoutOptions.BoardFontColour, 8, buttonHeight, 90, false, x, y, buttonWidth, buttonHeight, 0, 18U, 0, TIGER_BUTTON_STYLE.TIGER_BUTTON_STYLE_OUTERBEVEL, TIGER_BUTTON_STYLE.TIGER_BUTTON_STYLE_OUTERBEVEL, TIGER_BUTTON_STYLE.TIGER_BUTTON_STYLE_OUTERBEVEL, true, true, false, true, layoutOptions.ButtonDefaultColour, layoutOptions.ButtonSelectedColour);
             m_hRestart = new Interface_Element_Button(hOpt, this);
-            int num3 = y + num1 * 3 / 2;
-            hOpt.m_iPosY = num3;
+            int giveUpY = y + buttonHeight * 3 / 2;
+            hOpt.m_iPosY = giveUpY;
             hOpt.m_hText = Tiger_Text_System.GetText(TIGER_TEXT_TYPE.TIGER_TEXT_TYPE_GIVE_UP);
             hOpt.m_iButtonID = 100;
             m_hGiveUpInt = new Interface_Element_Button(hOpt, this);
@@ -584,33 +545,33 @@ namespace BrainTrainer
             if (m_eState != TILT_MAZE_STATE.TMS_ANIMATING)
                 return;
             m_iBallMoveTimer += iInterval;
-            int num1 = m_iBallEndX - m_iBallStartX;
-            int num2 = num1 * 1000 / 1500;
-            if (num2 < 0)
-                num2 = -num2;
-            int num3 = m_iBallEndY - m_iBallStartY;
-            int num4 = num3 * 1000 / 1500;
-            if (num4 < 0)
-                num4 = -num4;
-            int num5 = num2 > num4 ? num2 : num4;
-            if (num5 == 0)
+            int travelX = m_iBallEndX - m_iBallStartX;
+            int durationX = travelX * 1000 / 1500;
+            if (durationX < 0)
+                durationX = -durationX;
+            int travelY = m_iBallEndY - m_iBallStartY;
+            int durationY = travelY * 1000 / 1500;
+            if (durationY < 0)
+                durationY = -durationY;
+            int moveDuration = durationX > durationY ? durationX : durationY;
+            if (moveDuration == 0)
             {
                 m_eState = TILT_MAZE_STATE.TMS_WAITING;
             }
             else
             {
-                int num6 = m_iBallMoveTimer * 1000 / num5;
-                if (num6 > 1000)
-                    num6 = 1000;
-                int iBallPosX = m_iBallPosX;
-                int iBallPosY = m_iBallPosY;
-                m_iBallPosX = m_iBallStartX + num1 * num6 / 1000;
-                m_iBallPosY = m_iBallStartY + num3 * num6 / 1000;
-                Rectangle rect1 = new Rectangle(iBallPosX - m_iBallSize / 2, iBallPosY - m_iBallSize / 2, m_iBallSize, m_iBallSize);
-                this.OnInvalidateArea(rect1);
-                Rectangle rect2 = new Rectangle(m_iBallPosX - m_iBallSize / 2, m_iBallPosY - m_iBallSize / 2, m_iBallSize, m_iBallSize);
-                this.OnInvalidateArea(rect2);
-                if (num6 != 1000)
+                int progress = m_iBallMoveTimer * 1000 / moveDuration;
+                if (progress > 1000)
+                    progress = 1000;
+                int oldBallPosX = m_iBallPosX;
+                int oldBallPosY = m_iBallPosY;
+                m_iBallPosX = m_iBallStartX + travelX * progress / 1000;
+                m_iBallPosY = m_iBallStartY + travelY * progress / 1000;
+                Rectangle oldBallRect = new Rectangle(oldBallPosX - m_iBallSize / 2, oldBallPosY - m_iBallSize / 2, m_iBallSize, m_iBallSize);
+                this.OnInvalidateArea(oldBallRect);
+                Rectangle newBallRect = new Rectangle(m_iBallPosX - m_iBallSize / 2, m_iBallPosY - m_iBallSize / 2, m_iBallSize, m_iBallSize);
+                this.OnInvalidateArea(newBallRect);
+                if (progress != 1000)
                     return;
                 m_hGame.CheckForFinish();
                 if (m_hGame.Finished)
@@ -647,18 +608,18 @@ namespace BrainTrainer
         {
             int endNode = m_hGame.Maze.EndNode;
             int width = m_hGame.Maze.SizeX;
-            int num1 = endNode % width * m_iCellSizeX + m_xMazeRect.Left + 1 + m_iCellSizeX / 2;
-            int num2 = endNode / width * m_iCellSizeY + m_xMazeRect.Top + 1 + m_iCellSizeY / 2;
-            Color color = Color.FromArgb(-16777216);
+            int endNodeX = endNode % width * m_iCellSizeX + m_xMazeRect.Left + 1 + m_iCellSizeX / 2;
+            int endNodeY = endNode / width * m_iCellSizeY + m_xMazeRect.Top + 1 + m_iCellSizeY / 2;
+            Color crossColour = Color.FromArgb(-16777216);
             hGraphics.DrawImage(m_hBallImage, m_iBallPosX - m_iBallSize / 2, m_iBallPosY - m_iBallSize / 2, m_iBallSize, m_iBallSize);
-            this.DrawCross(hGraphics, new Pen(color), num1, num2, m_iBallSize);
+            this.DrawCross(hGraphics, new Pen(crossColour), endNodeX, endNodeY, m_iBallSize);
         }
 
         protected void DrawCross(Graphics hGraphics, Pen hPen, int iPX, int iPY, int iSide)
         {
-            int num = (int)((double)iSide * Math.Sqrt(2.0) + 0.5) / 4;
-            hGraphics.DrawLine(hPen, iPX - num, iPY + num, iPX + num, iPY - num);
-            hGraphics.DrawLine(hPen, iPX - num, iPY - num, iPX + num, iPY + num);
+            int halfSize = (int)(iSide * Math.Sqrt(2.0) + 0.5) / 4;
+            hGraphics.DrawLine(hPen, iPX - halfSize, iPY + halfSize, iPX + halfSize, iPY - halfSize);
+            hGraphics.DrawLine(hPen, iPX - halfSize, iPY - halfSize, iPX + halfSize, iPY + halfSize);
         }
 
         protected void CreateTiltMazeBitmap()
@@ -670,26 +631,26 @@ namespace BrainTrainer
             int iHeight = this.m_xMazeRect.Height + 3;
             m_hMazeBitmap = Tiger_Graphics.MakeGradient(width, iHeight, layoutOptions.GradientCol1, layoutOptions.GradientCol2);
             Graphics graphics = Graphics.FromImage(m_hMazeBitmap);
-            graphics.DrawRectangle(new Pen(layoutOptions.TiltMazePaddleCol, (float)layoutOptions.TiltMazePaddleTickness), new Rectangle(1, 1, width - 3 + 1, iHeight - 3 + 1));
-            int num1 = (layoutOptions.TiltMazePaddleTickness + 1) / 2;
+            graphics.DrawRectangle(new Pen(layoutOptions.TiltMazePaddleCol, layoutOptions.TiltMazePaddleTickness), new Rectangle(1, 1, width - 3 + 1, iHeight - 3 + 1));
+            int wallThickness = (layoutOptions.TiltMazePaddleTickness + 1) / 2;
             Tiger_Tilt_Maze maze = m_hGame.Maze;
             int sizeX = maze.SizeX;
-            int num2 = maze.SizeY;
-            for (int index1 = 0; index1 < num2; ++index1)
+            int sizeY = maze.SizeY;
+            for (int row = 0; row < sizeY; ++row)
             {
-                for (int index2 = 0; index2 < sizeX; ++index2)
+                for (int column = 0; column < sizeX; ++column)
                 {
-                    int nIn = index1 * sizeX + index2;
-                    int num3 = index2 * m_iCellSizeX + 2;
-                    int num4 = index1 * m_iCellSizeY + 2;
-                    if (maze.MoveFrom(nIn, TIGER_GRID_DIRECTION.TGD_LEFT) == nIn)
-                        graphics.DrawLine(new Pen(layoutOptions.TiltMazePaddleCol, (float)num1), num3, num4, num3, num4 + m_iCellSizeY - 1);
-                    if (maze.MoveFrom(nIn, TIGER_GRID_DIRECTION.TGD_DOWN) == nIn)
-                        graphics.DrawLine(new Pen(layoutOptions.TiltMazePaddleCol, (float)num1), num3, num4 + m_iCellSizeY - 1, num3 + m_iCellSizeX - 1, num4 + m_iCellSizeY - 1);
-                    if (maze.MoveFrom(nIn, TIGER_GRID_DIRECTION.TGD_RIGHT) == nIn)
-                        graphics.DrawLine(new Pen(layoutOptions.TiltMazePaddleCol, (float)num1), num3 + m_iCellSizeX - 1, num4, num3 + m_iCellSizeX - 1, num4 + m_iCellSizeY - 1);
-                    if (maze.MoveFrom(nIn, TIGER_GRID_DIRECTION.TGD_UP) == nIn)
-                        graphics.DrawLine(new Pen(layoutOptions.TiltMazePaddleCol, (float)num1), num3, num4, num3 + m_iCellSizeX - 1, num4);
+                    int cell = row * sizeX + column;
+                    int cellLeft = column * m_iCellSizeX + 2;
+                    int cellTop = row * m_iCellSizeY + 2;
+                    if (maze.MoveFrom(cell, TIGER_GRID_DIRECTION.TGD_LEFT) == cell)
+                        graphics.DrawLine(new Pen(layoutOptions.TiltMazePaddleCol, wallThickness), cellLeft, cellTop, cellLeft, cellTop + m_iCellSizeY - 1);
+                    if (maze.MoveFrom(cell, TIGER_GRID_DIRECTION.TGD_DOWN) == cell)
+                        graphics.DrawLine(new Pen(layoutOptions.TiltMazePaddleCol, wallThickness), cellLeft, cellTop + m_iCellSizeY - 1, cellLeft + m_iCellSizeX - 1, cellTop + m_iCellSizeY - 1);
+                    if (maze.MoveFrom(cell, TIGER_GRID_DIRECTION.TGD_RIGHT) == cell)
+                        graphics.DrawLine(new Pen(layoutOptions.TiltMazePaddleCol, wallThickness), cellLeft + m_iCellSizeX - 1, cellTop, cellLeft + m_iCellSizeX - 1, cellTop + m_iCellSizeY - 1);
+                    if (maze.MoveFrom(cell, TIGER_GRID_DIRECTION.TGD_UP) == cell)
+                        graphics.DrawLine(new Pen(layoutOptions.TiltMazePaddleCol, wallThickness), cellLeft, cellTop, cellLeft + m_iCellSizeX - 1, cellTop);
                 }
             }
         }
