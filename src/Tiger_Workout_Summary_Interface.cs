@@ -203,10 +203,8 @@ namespace BrainTrainer
 
             int iLoweredMargin = Interface_Element_Box.GetMargin(TIGER_SURROUND_STYLE.TIGER_SURROUND_STYLE_LOWERED);
             Rectangle xControlRect = new Rectangle(m_xIntRect.Left + iMargin, iControlTop + iMargin, m_xIntRect.Width - iMargin * 2, iControlHeight - iMargin * 2);
-            Rectangle xBackgroundRect = new Rectangle(xControlRect.Left + iLoweredMargin, xControlRect.Top + iLoweredMargin, xControlRect.Width - iLoweredMargin * 2, xControlRect.Height - iLoweredMargin * 2);
-            m_xBackgroundRect = xBackgroundRect;
-            Rectangle xInnerRect = new Rectangle(m_xBackgroundRect.Left + iMargin, m_xBackgroundRect.Top + iMargin, m_xBackgroundRect.Width - iMargin * 2, m_xBackgroundRect.Height - iMargin * 2);
-            m_xInnerRect = xInnerRect;
+            m_xBackgroundRect = new Rectangle(xControlRect.Left + iLoweredMargin, xControlRect.Top + iLoweredMargin, xControlRect.Width - iLoweredMargin * 2, xControlRect.Height - iLoweredMargin * 2);
+            m_xInnerRect = new Rectangle(m_xBackgroundRect.Left + iMargin, m_xBackgroundRect.Top + iMargin, m_xBackgroundRect.Width - iMargin * 2, m_xBackgroundRect.Height - iMargin * 2);
             m_hControlBox = new Interface_Element_Box(xControlRect.Left, xControlRect.Top, xControlRect.Width, xControlRect.Height, TIGER_SURROUND_STYLE.TIGER_SURROUND_STYLE_LOWERED, hOptions.DataTransCol);
 
             m_hBackground = Tiger_Graphics.MakeGradient(m_xIntRect.Width, m_xIntRect.Height + 1, hOptions.GradientCol1, hOptions.GradientCol2);
