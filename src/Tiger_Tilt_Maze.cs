@@ -99,6 +99,16 @@ namespace BrainTrainer
 			public int m_iNumRouteCells;
 
 			/// <summary>
+			/// The route node array
+			/// </summary>
+			public int[] m_haiRouteNodes;
+
+			/// <summary>
+			/// The route cell array
+			/// </summary>
+			public int[] m_haiRouteCells;
+
+			/// <summary>
 			/// Random number generator
 			/// </summary>
 			public System.Random m_hRNG;
@@ -175,6 +185,8 @@ namespace BrainTrainer
 			hSaveData.m_iEndNode = m_iEndNode;
 			hSaveData.m_iNumRouteCells = m_iNumRouteCells;
 			hSaveData.m_iNumRouteNodes = m_iNumRouteNodes;
+			hSaveData.m_haiRouteCells = m_haiRouteCells;
+			hSaveData.m_haiRouteNodes = m_haiRouteNodes;
 			hSaveData.m_iSizeX = m_iSizeX;
 			hSaveData.m_iSizeY = m_iSizeY;
 			hSaveData.m_iStartNode = m_iStartNode;
@@ -213,6 +225,8 @@ namespace BrainTrainer
 				m_iEndNode = hSaveData.m_iEndNode;
 				m_iNumRouteCells = hSaveData.m_iNumRouteCells;
 				m_iNumRouteNodes = hSaveData.m_iNumRouteNodes;
+				m_haiRouteCells = hSaveData.m_haiRouteCells;
+				m_haiRouteNodes = hSaveData.m_haiRouteNodes;
 				m_iSizeX = hSaveData.m_iSizeX;
 				m_iSizeY = hSaveData.m_iSizeY;
 				m_iStartNode = hSaveData.m_iStartNode;

@@ -1,9 +1,11 @@
 // The co-ordination games through their own classes: N-Puzzle (shuffle, slides, the board's mouse), Nominoes (a piece
-// dropped on the grid), Tiles (a finished board at every turn) and Tilt Maze (a maze rolled to its cross).
+// dropped on the grid), Tiles (a finished board at every turn) and Tilt Maze (a maze rolled to its cross, and saved and loaded).
 // Needs a display (xvfb-run): the N-Puzzle and Nominoes screens live in the main window.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.IO;
+using System.Runtime.Serialization;
 using System.Windows.Forms;
 using Xunit;
 
@@ -286,6 +288,23 @@ namespace BrainTrainer.Tests
             Assert.True(hGame.CheckForFinish());
             Assert.True(hGame.Finished);
             Assert.Equal(hMaze.EndNode, hGame.Pos);
+        }
+
+        [Fact]
+        public void TiltMaze_SavedAndLoadedIntoANewGame_KeepsItsRouteComplexity()
+        {
+            Game_Data_System.GetGameOptions().TiltMaze.SetSize(8, 8);
+            Tiger_Game_Tilt_Maze hGame = new Tiger_Game_Tilt_Maze();
+            hGame.Initialise();
+            Tiger_Game_Tilt_Maze hLoaded = new Tiger_Game_Tilt_Maze();
+            using (MemoryStream hStream = new MemoryStream())
+            {
+                IFormatter hFormatter = Tiger_Random_Surrogate.CreateFormatter();
+                Assert.True(hGame.SaveToStream(hStream, new BinaryWriter(hStream), hFormatter));
+                hStream.Position = 0;
+                Assert.True(hLoaded.LoadFromStream(hStream, new BinaryReader(hStream), hFormatter));
+            }
+            Assert.Equal(hGame.Maze.CalculateLogBF(), hLoaded.Maze.CalculateLogBF());
         }
     }
 }
