@@ -257,10 +257,10 @@ namespace BrainTrainer
 
             if (iResult == -1)
             {
-                hObject.LoadFromStream(hStream, hReader, hFormatter);
-
                 // Add to the list first just in case there is an infinite loop of saving!
                 m_hlxSaveableList.Add(hObject);
+
+                hObject.LoadFromStream(hStream, hReader, hFormatter);
             }
             else
             {
@@ -282,10 +282,10 @@ namespace BrainTrainer
 
             if( iResult == -1)
             {
-                hObject.LoadFromStream(hReader);
-
                 // Add to the list first just in case there is an infinite loop of saving!
                 m_hlxSaveableNoSerializationList.Add(hObject);
+
+                hObject.LoadFromStream(hReader);
             }
             else
             {
