@@ -353,6 +353,18 @@ namespace BrainTrainer
                             iBitmapLeft = iBitmapLeft + (iMaxWidth + iGap);
                         }
                     }
+                    else
+                    {
+                        m_haxBitmaps = null;
+                        m_haxBitmapBorders = null;
+                        m_haxArrows = null;
+                    }
+                }
+                else
+                {
+                    m_haxBitmaps = null;
+                    m_haxBitmapBorders = null;
+                    m_haxArrows = null;
                 }
             }
         }

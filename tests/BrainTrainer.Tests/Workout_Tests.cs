@@ -1,6 +1,8 @@
 // Time (a workout) from the launch screen: level dialog, workout screen, four games with the score screen between,
-// the summary and back; and the summary's arrows against the profile's history. Needs a display (xvfb-run).
+// the summary and back; the summary's arrows against the profile's history, and the summary drawn without its game
+// pictures where they are too small. Needs a display (xvfb-run).
 using System.Drawing;
+using System.Windows.Forms;
 using Xunit;
 
 namespace BrainTrainer.Tests
@@ -15,6 +17,12 @@ namespace BrainTrainer.Tests
             }
 
             public Image Arrow(int iStage) => m_haxArrows[iStage].Image;
+        }
+
+        // The loaded pictures, where a test puts smaller game pictures in.
+        class Test_Graphics : Tiger_Graphics
+        {
+            public static Bitmap[] Bitmaps => s_haxBitmaps;
         }
 
         static string LevelName(TIGER_WORKOUT_LEVEL eLevel)
@@ -135,6 +143,39 @@ namespace BrainTrainer.Tests
             Assert.Same(Tiger_Graphics.GetBitmap(TIGER_IMAGE_TYPE.TIGER_IMAGE_ARROW_UP), hSummary.Arrow(1));
             Assert.Same(Tiger_Graphics.GetBitmap(TIGER_IMAGE_TYPE.TIGER_IMAGE_ARROW_NONE), hSummary.Arrow(2));
             Assert.Same(Tiger_Graphics.GetBitmap(TIGER_IMAGE_TYPE.TIGER_IMAGE_ARROW_NONE), hSummary.Arrow(3));
+
+            Tiger_Game_System.ExitAllInterfaces();
+            hForm.Close();
+        }
+
+        [Fact]
+        public void Summary_With_Game_Pictures_Of_40_Pixels_Draws_Without_Them()
+        {
+            MainForm hForm = Start_Tests.Start();
+            Tiger_Workout hWorkout = new Tiger_Workout();
+            Tiger_Game_System.CurrentWorkout = hWorkout;
+            Bitmap[] haxLoaded = (Bitmap[])Test_Graphics.Bitmaps.Clone();
+            for (int iStage = 0; iStage < hWorkout.NumStages; iStage++)
+            {
+                Test_Graphics.Bitmaps[System.Array.IndexOf(haxLoaded, Tiger_Graphics.GetGameTypeBitmap(hWorkout.GetGameType(iStage)))] = new Bitmap(40, 40);
+                hWorkout.RecordScore(Result(hWorkout.GetGameType(iStage), true));
+                hWorkout.NextStage();
+            }
+
+            try
+            {
+                Test_Summary hSummary = new Test_Summary(new Tiger_Profile());
+                using (Bitmap hBitmap = new Bitmap(hForm.ClientSize.Width, hForm.ClientSize.Height))
+                using (Graphics hGraphics = Graphics.FromImage(hBitmap))
+                {
+                    hSummary.Initialise(null, hForm, new DisplayData { ClientRect = hForm.ClientRectangle }, hGraphics);
+                    hSummary.Render(new PaintEventArgs(hGraphics, hForm.ClientRectangle), null);
+                }
+            }
+            finally
+            {
+                haxLoaded.CopyTo(Test_Graphics.Bitmaps, 0);
+            }
 
             Tiger_Game_System.ExitAllInterfaces();
             hForm.Close();
